@@ -6,8 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using KoreanWar.PC.ViewModels;
-using KoreanWar.PC.Models;
-using KoreanWar.PC.ModelsCollection;
 using System.Windows.Resources;
 using KoreanWar.PC.Controls;
 

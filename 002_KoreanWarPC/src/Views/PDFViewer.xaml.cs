@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Windows.Media.Animation;
 using System.IO.IsolatedStorage;
-using KoreanWar.PC.Helpers;
 using KoreanWar.PC.ViewModels;
 using System.Net.NetworkInformation;
 using System.Text;

@@ -10,7 +10,6 @@ using System.Windows.Navigation;
 using System.Windows.Input;
 using System.Linq;
 using System.Windows.Data;
-using KoreanWar.PC.Classes;
 using System.IO.IsolatedStorage;
 
 namespace KoreanWar.PC.Views
@@ -566,7 +565,7 @@ namespace KoreanWar.PC.Views
             // handler only sets null again.
             Bookmark item = (sender as ListBox).SelectedItem as Bookmark;
             ListBox senderItem = sender as ListBox;
-            SearchContent scItem = (sender as ListBox).SelectedItem as SearchContent;
+            EpubReader.SearchContent scItem = (sender as ListBox).SelectedItem as EpubReader.SearchContent;
 
             if (item != null)
             {

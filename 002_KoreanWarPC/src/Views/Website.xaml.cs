@@ -6,8 +6,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using KoreanWar.PC.ViewModels;
-using KoreanWar.PC.Models;
-using KoreanWar.PC.ModelsCollection;
 using KoreanWar.PC.Controls;
 
 namespace KoreanWar.PC.Views
