@@ -577,12 +577,14 @@ namespace KoreanWar.PC.ViewModels
         {
             if (MessageBox.Show("Do you want to remove the file?", "Alert", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
-                // Only the per-book folder under EPubFolder is removed. A name with no '.' makes
-                // Substring(0, -1) throw.
+                // The per-book folder under EPubFolder is removed, and a PDF stored at the store
+                // root. A name with no '.' makes Substring(0, -1) throw.
                 string fileName = param.ToString().Substring((param.ToString().LastIndexOf('/')) + 1);
                 string FolderName = App.EPubFolder + @"/" + fileName.Substring(0, fileName.LastIndexOf("."));
                 using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
                 {
+                    if (isf.FileExists(fileName))
+                        isf.DeleteFile(fileName);
                     if (isf.DirectoryExists(FolderName))
                     {
                         // Isolated storage deletes only an empty directory, so every file in the
@@ -936,28 +938,6 @@ namespace KoreanWar.PC.ViewModels
                     IsDownloading = false;
                     ProgressValue = 0;
                     return;
-                }
-
-                if (model != null)
-                {
-                    if (model.lstEBook != null)
-                    {
-                        if (model.lstEBook.Any())
-                        {
-                            BooksItems.Clear();
-                            // A null filter is replaced with "" so Contains matches every book.
-                            if (SearchedText == null)
-                                SearchedText = "";
-
-                            // This filter checks names only and keeps server order, unlike the
-                            // name, TOC and content search done when loading from the cache.
-                            List<EBook> searchedBooks = model.lstEBook.Where(i => i.Name.ToLower().Contains(SearchedText.ToLower())).ToList();
-                            foreach (EBook model_GetEBook in searchedBooks)
-                            {
-                                BooksItems.Add(model_GetEBook);
-                            }
-                        }
-                    }
                 }
             }
 

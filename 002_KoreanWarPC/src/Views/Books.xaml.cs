@@ -1,0 +1,94 @@
+using System.Windows;
+using System.Windows.Controls;
+using KoreanWar.PC.ViewModels;
+
+namespace KoreanWar.PC.Views
+{
+    public partial class Books : Page
+    {
+        public Books()
+        {
+            InitializeComponent();
+
+            this.Loaded += new RoutedEventHandler(Books_Loaded);
+        }
+
+        void Books_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (Application.Current.IsRunningOutOfBrowser)
+            {
+                Application.Current.MainWindow.Title = "Korean War Collection - Books";
+                if (App.EncylopediaSearchTextValue != string.Empty)
+                    App.EncylopediaSearchTextValue = string.Empty; // Clear out encylopedia searched inputed text
+            }
+        }
+
+        #region Navigation Buttons
+
+        /// <summary>
+        /// Encyclopedia Button Click
+        /// Will redirect user to Encyclopedia Page
+        /// </summary>
+        private void Encyclopedia_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            App.Navigate("/Views/Encyclopedia.xaml");
+        }
+
+        /// <summary>
+        /// Wiki Button Click
+        /// Will redirect user to wiki page
+        /// </summary>
+        private void Wiki_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            App.Navigate("/Views/Wiki.xaml");
+        }
+
+        /// <summary>
+        /// Website Button Click
+        /// Will redirect user to website page
+        /// </summary>
+        private void btnVistWebsite_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            App.Navigate("/Views/Website.xaml");
+        }
+
+        /// <summary>
+        /// About Us Button Click
+        /// Will redirect user to About us page.
+        /// </summary>
+        private void btnAboutUs_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            App.Navigate("/Views/AboutUs.xaml");
+        }
+
+        /// <summary>
+        /// Home button Click
+        /// Will redirect to home screen.
+        /// </summary>
+        private void btnViewHome_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            App.Navigate("/Views/Home.xaml");
+        }
+        #endregion
+
+        /// <summary>
+        /// Enter in the search box runs the same search as the Search button. Enter elsewhere
+        /// (e.g. in the pager's page box) is left alone, since a search reloads the list.
+        /// </summary>
+        private void LayoutRoot_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            if (e.Key == System.Windows.Input.Key.Enter && e.OriginalSource == Search)
+            {
+                BooksViewModel parentViewModel = LayoutRoot.DataContext as BooksViewModel;
+
+                if (parentViewModel != null)
+                {
+                    // The box's TwoWay binding updates SearchedText only when it loses focus, so
+                    // the text is copied over before the search runs.
+                    parentViewModel.SearchedText = Search.Text;
+                    parentViewModel.SearchCommand.Execute(Search.Text);
+                }
+            }
+        }
+    }
+}
