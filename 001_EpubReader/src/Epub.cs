@@ -340,9 +340,10 @@ namespace EpubReader
 
         /// <summary>
         /// The text a browser shows for a document's body: comments, scripts and styles dropped,
-        /// block tags as a space, other tags removed, entities decoded, white space collapsed.
+        /// block tags as a space, other tags removed, entities decoded, white space collapsed. The
+        /// content search of the encyclopedia articles counts its hits in the same text.
         /// </summary>
-        private static string VisibleText(string document)
+        public static string VisibleText(string document)
         {
             string text = HiddenRegex.Replace(Body(document), string.Empty);
             text = BlockTagRegex.Replace(text, " ");

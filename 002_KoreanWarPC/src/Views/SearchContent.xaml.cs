@@ -29,9 +29,10 @@ namespace KoreanWar.PC.Views
             {
                 Application.Current.MainWindow.Title = "Korean War Collection - Search Content";
                 
-                // The settings indexer requires a "SearchText" entry to exist. Restoring the text
-                // only fills the box; no search runs until Enter is pressed.
-                Search.Text = IsolatedStorageSettings.ApplicationSettings["SearchText"].ToString();
+                // "SearchText" exists once a search has run. Restoring the text only fills the
+                // box; no search runs until Enter is pressed.
+                if (IsolatedStorageSettings.ApplicationSettings.Contains("SearchText"))
+                    Search.Text = IsolatedStorageSettings.ApplicationSettings["SearchText"].ToString();
             }
         }
 
