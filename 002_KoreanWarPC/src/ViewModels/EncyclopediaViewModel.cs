@@ -513,6 +513,13 @@ namespace KoreanWar.PC.ViewModels
                 {
                 }
             }
+            else
+            {
+                // Nothing stored yet: the defaults, so a choice that was not applied does not stay.
+                this.Margin = Margins.M0;
+                this.FontSize = FontSizes.Small;
+                this.ColorMode = ColorMode.DayTime;
+            }
         }
 
         #endregion
@@ -769,6 +776,11 @@ namespace KoreanWar.PC.ViewModels
 
             var FileName = App.EncyclopediaFolder + @"/" + "Encyclopedia.xml";
 
+            // An id outside the current filter (a content-search hit, a mark in another article) is
+            // looked up in the whole list: clearing the filter reloads it.
+            if (TextToSearch != string.Empty && !EncyclopediaItems.Any(e => e.ServerEncyclopediaID.ToString() == SelectedArticleId))
+                TextToSearch = string.Empty;
+
             using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 // Both rangy scripts are optional. Whichever ones exist in isolated storage are
@@ -799,9 +811,9 @@ namespace KoreanWar.PC.ViewModels
                     {
                         if (EncyclopediaItems.Any())
                         {
-                            // The article is looked up only in the current, filtered
-                            // EncyclopediaItems. An id outside the filter opens nothing and leaves
-                            // ArticleData as it was. SelectedArticleId must parse as an integer.
+                            // The article is looked up in EncyclopediaItems (filtered only when
+                            // the id is in the filter, see above). An unknown id opens nothing and
+                            // leaves ArticleData as it was. SelectedArticleId must parse as an integer.
                             var oJson = EncyclopediaItems.FirstOrDefault(e=>e.ServerEncyclopediaID.Equals(int.Parse(SelectedArticleId)));
 
                             if (oJson != null)

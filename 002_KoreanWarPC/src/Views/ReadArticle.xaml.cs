@@ -12,6 +12,7 @@ using KoreanWar.PC.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
+using EpubReader.Enums;
 
 namespace KoreanWar.PC.Views
 {
@@ -92,8 +93,10 @@ namespace KoreanWar.PC.Views
     {
       // Checked can fire while InitializeComponent is still building the page, before sampleText
       // exists, hence the null check. Sizes run 16, 24, 30, 40 and 50 from btnSize1 to btnSize5.
+      // Each toggle also sets the view model's choice, which ApplyViewerSettingsCommand stores.
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.FontSize = 16;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).FontSize = FontSizes.Small;
     }
 
     /// <summary>
@@ -105,6 +108,7 @@ namespace KoreanWar.PC.Views
     {
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.FontSize = 24;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).FontSize = FontSizes.Medium;
     }
 
     /// <summary>
@@ -116,6 +120,7 @@ namespace KoreanWar.PC.Views
     {
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.FontSize = 30;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).FontSize = FontSizes.Large;
     }
 
     /// <summary>
@@ -127,6 +132,7 @@ namespace KoreanWar.PC.Views
     {
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.FontSize = 40;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).FontSize = FontSizes.XLarge;
     }
 
     /// <summary>
@@ -138,6 +144,7 @@ namespace KoreanWar.PC.Views
     {
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.FontSize = 50;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).FontSize = FontSizes.XXLarge;
     }
 
     /// <summary>
@@ -152,6 +159,7 @@ namespace KoreanWar.PC.Views
       Thickness tick = new Thickness(20);
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.Padding = tick;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M20;
     }
 
     /// <summary>
@@ -164,6 +172,7 @@ namespace KoreanWar.PC.Views
       Thickness tick = new Thickness(15);
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.Padding = tick;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M15;
     }
 
     /// <summary>
@@ -176,6 +185,7 @@ namespace KoreanWar.PC.Views
       Thickness tick = new Thickness(10);
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.Padding = tick;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M10;
     }
 
     /// <summary>
@@ -188,6 +198,7 @@ namespace KoreanWar.PC.Views
       Thickness tick = new Thickness(5);
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.Padding = tick;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M5;
     }
 
     /// <summary>
@@ -200,6 +211,7 @@ namespace KoreanWar.PC.Views
       Thickness tick = new Thickness(0);
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.Padding = tick;
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M0;
     }
 
     /// <summary>
@@ -216,6 +228,7 @@ namespace KoreanWar.PC.Views
 
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.Foreground = new SolidColorBrush(Colors.Black);
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).ColorMode = ColorMode.DayTime;
     }
 
     /// <summary>
@@ -236,6 +249,7 @@ namespace KoreanWar.PC.Views
 
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.Foreground = new SolidColorBrush(Colors.Black);
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).ColorMode = ColorMode.Sepia;
     }
 
     /// <summary>
@@ -250,6 +264,24 @@ namespace KoreanWar.PC.Views
 
       TextBlock text = (TextBlock)this.FindName("sampleText");
       if (text != null) text.Foreground = new SolidColorBrush(Colors.White);
+      if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).ColorMode = ColorMode.NightTime;
+    }
+
+    /// <summary>
+    /// Handles the Opened event of the SettingsPopup control.
+    /// </summary>
+    /// <param name="sender">The source of the event.</param>
+    /// <param name="e">The <see cref="EventArgs" /> instance containing the event data.</param>
+    private void SettingsPopup_Opened(object sender, EventArgs e)
+    {
+      // Checks the toggles of the view model's settings (the stored ones, read by
+      // OpenViewerSettingsCommand), indexed by the enums' order; their Checked handlers restyle the
+      // sample text.
+      EncyclopediaViewModel viewModel = LayoutRoot.DataContext as EncyclopediaViewModel;
+      if (viewModel == null) return;
+      new RadioButton[] { btnSize1, btnSize2, btnSize3, btnSize4, btnSize5 }[(int)viewModel.FontSize].IsChecked = true;
+      new RadioButton[] { btnMargin1, btnMargin2, btnMargin3, btnMargin4, btnMargin5 }[(int)viewModel.Margin].IsChecked = true;
+      new RadioButton[] { btnWhite, btnSepia, btnBlack }[(int)viewModel.ColorMode].IsChecked = true;
     }
 
     /// <summary>
@@ -483,18 +515,11 @@ namespace KoreanWar.PC.Views
           // model with the full value.
           if (SelectedCommand.Equals(2))
           {
-            string selText = string.Empty;
-            string href = string.Empty;
-            if (myArr.Length > 0)
-              selText = myArr[0];
-
-            if (myArr.Length > 1)
-              href = myArr[1];
-
-            // btnNoteSave_Click appends "###" and the note text to this tag and takes the first
-            // segment for the page call. For example, tag "abc###link" with note "hi" gives
-            // "abc###link###hi", and "abc" is passed to the page.
-            this.AddNoteTextbox.Tag = selText + "###" + href;
+            // The page sends "bookmark###selected text", which is the tag. btnNoteSave_Click
+            // appends "###" and the note text to this tag and takes the first segment for the page
+            // call. For example, tag "abc###text" with note "hi" gives "abc###text###hi", and "abc"
+            // is passed to the page.
+            this.AddNoteTextbox.Tag = e.Value;
             this.deleteNote.Visibility = System.Windows.Visibility.Collapsed;
             this.CenterNotePopup();
             this.ChangeWebBrowserVisibility();
@@ -513,7 +538,7 @@ namespace KoreanWar.PC.Views
             {
               var bookMark = files.First();
 
-              this.AddNoteTextbox.Tag = bookMark.BookmarkValue + "#" + bookMark.SelectedText;
+              this.AddNoteTextbox.Tag = bookMark.BookmarkValue + "###" + bookMark.SelectedText;
               this.AddNoteTextbox.Text = bookMark.NoteText;
               this.deleteNote.Visibility = System.Windows.Visibility.Visible;
 
