@@ -100,10 +100,8 @@ namespace KoreanWar.PC.ViewModels
         {
             SearchResult result = (SearchResult)param;
 
-            // Makes GoBack from the article page return here. The list filter is cleared so that
-            // the article page's list (see the EncyclopediaViewModel constructor) holds the article.
+            // Makes GoBack from the article page return here.
             App.PreviousPage = "/Views/SearchContent.xaml";
-            App.EncylopediaSearchTextValue = string.Empty;
 
             App.Navigate("/Views/ReadArticle.xaml?id=" + result.ServerEncyclopediaID + "&pos=" + result.Position);
         }
