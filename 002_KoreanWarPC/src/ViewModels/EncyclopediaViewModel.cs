@@ -332,7 +332,7 @@ namespace KoreanWar.PC.ViewModels
         /// Encodes as UTF-8, then Base64: "Hi" becomes "SGk=". Stored bookmark values are compared
         /// in this encoded form.
         /// </summary>
-        public String ConvertToBase64String(string OriginalString)
+        public static String ConvertToBase64String(string OriginalString)
         {
             UTF8Encoding utf8 = new UTF8Encoding();
             byte[] converted = utf8.GetBytes(OriginalString);
@@ -343,7 +343,7 @@ namespace KoreanWar.PC.ViewModels
         /// <summary>
         /// Inverse of ConvertToBase64String: "SGk=" gives "Hi". Throws on null or non-Base64 input.
         /// </summary>
-        public string ConvertBackToBase64String(string Base64String)
+        public static string ConvertBackToBase64String(string Base64String)
         {
             byte[] converted2 = Convert.FromBase64String(Base64String);
             string output = Encoding.UTF8.GetString(converted2, 0, converted2.Length);

@@ -65,6 +65,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.FontSize = 16;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).FontSize = EpubReader.Enums.FontSizes.Small;
         }
 
         private void btnSize2_Checked(object sender, RoutedEventArgs e)
@@ -75,6 +76,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.FontSize = 20;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).FontSize = EpubReader.Enums.FontSizes.Medium;
         }
 
         private void btnSize3_Checked(object sender, RoutedEventArgs e)
@@ -85,6 +87,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.FontSize = 24;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).FontSize = EpubReader.Enums.FontSizes.Large;
         }
 
         private void btnSize4_Checked(object sender, RoutedEventArgs e)
@@ -95,6 +98,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.FontSize = 30;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).FontSize = EpubReader.Enums.FontSizes.XLarge;
         }
 
         private void btnSize5_Checked(object sender, RoutedEventArgs e)
@@ -105,6 +109,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.FontSize = 40;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).FontSize = EpubReader.Enums.FontSizes.XXLarge;
         }
 
         /*End Font Size*/
@@ -120,6 +125,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.Padding = m;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).Margin = EpubReader.Enums.Margins.M20;
         }
 
         private void btnMargin2_Checked(object sender, RoutedEventArgs e)
@@ -131,6 +137,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.Padding = m;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).Margin = EpubReader.Enums.Margins.M15;
         }
 
         private void btnMargin3_Checked(object sender, RoutedEventArgs e)
@@ -142,6 +149,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.Padding = m;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).Margin = EpubReader.Enums.Margins.M10;
         }
 
         private void btnMargin4_Checked(object sender, RoutedEventArgs e)
@@ -153,6 +161,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.Padding = m;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).Margin = EpubReader.Enums.Margins.M5;
         }
 
         private void btnMargin5_Checked(object sender, RoutedEventArgs e)
@@ -164,6 +173,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.Padding = m;
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).Margin = EpubReader.Enums.Margins.M0;
         }
 
         /*End Margin*/
@@ -184,6 +194,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.Foreground = new SolidColorBrush(Colors.Black);
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).ColorMode = EpubReader.Enums.ColorMode.DayTime;
         }
 
         private void btnSepia_Checked(object sender, RoutedEventArgs e)
@@ -209,6 +220,7 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.Foreground = new SolidColorBrush(Colors.Black);
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).ColorMode = EpubReader.Enums.ColorMode.Sepia;
         }
 
         private void btnBlack_Checked(object sender, RoutedEventArgs e)
@@ -226,6 +238,23 @@ namespace KoreanWar.PC.Views
             {
                 sampleText.Foreground = new SolidColorBrush(Colors.White);
             }
+            ((ReadEbookViewModel)this.LayoutRoot.DataContext).ColorMode = EpubReader.Enums.ColorMode.NightTime;
+        }
+
+        /// <summary>
+        /// Checks the toggles that match the view model's settings when the settings popup opens;
+        /// their Checked handlers restyle the sample text.
+        /// </summary>
+        private void ViewerSettingsPopup_Opened(object sender, EventArgs e)
+        {
+            ReadEbookViewModel vm = this.LayoutRoot.DataContext as ReadEbookViewModel;
+            RadioButton[] sizes = { btnSize1, btnSize2, btnSize3, btnSize4, btnSize5 };
+            RadioButton[] margins = { btnMargin1, btnMargin2, btnMargin3, btnMargin4, btnMargin5 };
+            RadioButton[] colors = { btnWhite, btnSepia, btnBlack };
+
+            sizes[(int)vm.FontSize].IsChecked = true;
+            margins[(int)vm.Margin].IsChecked = true;
+            colors[(int)vm.ColorMode].IsChecked = true;
         }
 
         /// <summary>
@@ -274,9 +303,9 @@ namespace KoreanWar.PC.Views
                 {
                     this.browseBook_Navigated();
                 }
-                else if (e.Value.Contains("Belnetia"))
+                else if (e.Value.StartsWith("Rowan "))
                 {
-                    //avoid Js trigger
+                    //avoid Js trigger (the page script's trace messages)
                     return;
                 }
                 else if (e.Value == "keynum:8")
@@ -489,7 +518,7 @@ namespace KoreanWar.PC.Views
                         // The stored value is "bookmarkValue#imagePath" from
                         // listBox_SelectionChanged. Only the part before '#' is passed to the
                         // script. The image path decides whether the mark is moved to as a
-                        // highlight ("true") or not ("false").
+                        // highlight or as a saved selection.
                         item.SelectedBookmarkVal = bookmark[0];
 
                         if (!string.IsNullOrEmpty(CancelHighlight))
@@ -500,7 +529,9 @@ namespace KoreanWar.PC.Views
                             }
                             else
                             {
-                                this.browseBook.InvokeScript("MoveToBookmark", ((object)item.SelectedBookmarkVal).ToString(), "false");
+                                // MoveToBookmark(.., "false") looks the value up as an element id,
+                                // which a saved selection is not: restore the selection instead.
+                                this.browseBook.InvokeScript("MoveToBookmarkNew", ((object)item.SelectedBookmarkVal).ToString());
                             }
                         }
                         // Cleared after one use, so the next chapter load does not jump to the
@@ -546,6 +577,8 @@ namespace KoreanWar.PC.Views
                         }
                         break;
                 }
+                //avoid leftover selected Item which restricts reselection
+                listBox.SelectedItem = null;
             }
         }
 
