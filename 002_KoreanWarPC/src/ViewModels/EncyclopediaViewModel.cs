@@ -970,6 +970,8 @@ namespace KoreanWar.PC.ViewModels
                     var imgBase64String = Convert.ToBase64String(dataBytes);
                     var bmpImage = new System.Windows.Media.Imaging.BitmapImage();
 
+                    // Read to its end above: the picture is decoded from the start again.
+                    isoStream.Position = 0;
                     bmpImage.SetSource(isoStream);
 
                     var strImgStyle = string.Empty;

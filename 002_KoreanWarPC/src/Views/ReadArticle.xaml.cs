@@ -385,6 +385,7 @@ namespace KoreanWar.PC.Views
                   var base64String = Convert.ToBase64String(imagedata);
 
                   var source = new BitmapImage();
+                  myIsoFileStrm.Position = 0;
                   source.SetSource(myIsoFileStrm);
                   RequiredRoot.UseLayoutRounding = false;
 
