@@ -517,22 +517,14 @@ namespace KoreanWar.PC.Views
 
                         // The stored value is "bookmarkValue#imagePath" from
                         // listBox_SelectionChanged. Only the part before '#' is passed to the
-                        // script. The image path decides whether the mark is moved to as a
-                        // highlight or as a saved selection.
+                        // script. The image path decides how the mark is moved to.
                         item.SelectedBookmarkVal = bookmark[0];
 
                         if (!string.IsNullOrEmpty(CancelHighlight))
                         {
-                            if (CancelHighlight.Equals(@"\Images\Highlight.png"))
-                            {
-                                this.browseBook.InvokeScript("MoveToBookmark", ((object)item.SelectedBookmarkVal).ToString(), "true");
-                            }
-                            else
-                            {
-                                // MoveToBookmark(.., "false") looks the value up as an element id,
-                                // which a saved selection is not: restore the selection instead.
-                                this.browseBook.InvokeScript("MoveToBookmarkNew", ((object)item.SelectedBookmarkVal).ToString());
-                            }
+                            // Moved to as listBox_SelectionChanged does in the open chapter: notes by
+                            // their note image, highlights and bookmarks by their saved selection.
+                            this.browseBook.InvokeScript(CancelHighlight.Equals(@"\Images\note_add.png") ? "MoveToHighlight" : "MoveToBookmarkNew", ((object)item.SelectedBookmarkVal).ToString());
                         }
                         // Cleared after one use, so the next chapter load does not jump to the
                         // same place again. A value without a '#' part is dropped without moving.
