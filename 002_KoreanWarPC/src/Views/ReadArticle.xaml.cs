@@ -834,6 +834,8 @@ namespace KoreanWar.PC.Views
           default:
             break;
         }
+        // Cleared so that the same entry can be picked again; this re-enters the handler with null.
+        myListBox.SelectedItem = null;
       }
     }
 
