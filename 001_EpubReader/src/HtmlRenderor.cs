@@ -78,6 +78,11 @@ var selection1, selection2;
                 location.reload();
             }
 
+            function keyPress(e){
+                if(window.external != null)
+                    window.external.notify('keynum:' + e.keyCode);
+            }
+
     function getSafeRanges(dangerous) {
         var a = dangerous.commonAncestorContainer;
         // Starts -- Work inward from the start, selecting the largest safe range

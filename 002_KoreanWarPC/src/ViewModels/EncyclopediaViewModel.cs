@@ -848,7 +848,10 @@ namespace KoreanWar.PC.ViewModels
                                     var strMeta2 = @"<body onmouseup=onMouseUp(); style=""font-size:" + this.FontSize.GetStringValue() + @";padding:" + this.Margin.GetStringValue() + @";background-color:" + backColor + @";color:" + foreColor + @""">";
 
                                     // A non-empty Position swaps in a body that calls
-                                    // FindTextByPosition on load with the saved search text. The
+                                    // FindTextByPosition on load with the saved search text. Its
+                                    // onload replaces the script's window.onload, so it reports the
+                                    // load itself and the article's marks are applied; onMouseUp
+                                    // keeps the selection for new marks, as on any article. The
                                     // ApplicationSettings indexer throws if "SearchText" was never
                                     // stored.
                                     if (!string.IsNullOrEmpty(this.Position))
@@ -858,7 +861,7 @@ namespace KoreanWar.PC.ViewModels
                                         // within an attribute, which is why it goes through
                                         // EncodeJsString. Position is inserted unquoted, so it
                                         // must be plain number text.
-                                        strMeta2 = "<body onkeydown='keyPress(event)' onload='FindTextByPosition(\"" + EncodeJsString(SearchText) + "\"," + Position + ");'  style=\"font-size:" + this.FontSize.GetStringValue() + ";padding:" + this.Margin.GetStringValue() + ";background-color:" + backColor + ";color:" + foreColor + "\">";
+                                        strMeta2 = "<body onmouseup='onMouseUp();' onkeydown='keyPress(event)' onload='FindTextByPosition(\"" + EncodeJsString(SearchText) + "\"," + Position + "); window.external.notify(\"window.onload\");'  style=\"font-size:" + this.FontSize.GetStringValue() + ";padding:" + this.Margin.GetStringValue() + ";background-color:" + backColor + ";color:" + foreColor + "\">";
                                     }
 
                                     oJson.Path = string.Format(HtmlRenderor._HtmlTemplate, oJson.Name, metaTag,
