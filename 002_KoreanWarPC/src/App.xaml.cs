@@ -20,6 +20,10 @@ namespace KoreanWar.PC
         public static int GridPageSize = 1000;
         public static string PreviousPage = string.Empty;
         public static string CultureString = "en-US";
+        /// <summary>
+        /// A mark of another article ("value#image path"), handed to the ReadArticle page that opens it.
+        /// </summary>
+        public static string SelectedBookmarkVal = string.Empty;
 
         /// <summary>
         /// Base address of the content service: setting "ServicePath" when present, else the local server.

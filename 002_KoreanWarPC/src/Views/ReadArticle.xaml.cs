@@ -76,6 +76,10 @@ namespace KoreanWar.PC.Views
             if (NavigationContext.QueryString.ContainsKey("text"))
               viewModel.TextToSearch = NavigationContext.QueryString["text"];
 
+            // A mark picked on the previous article page, moved to by browseArticle_Navigated.
+            viewModel.SelectedBookmarkVal = App.SelectedBookmarkVal;
+            App.SelectedBookmarkVal = string.Empty;
+
             viewModel.SelectedArticleId = id;
 
             viewModel.LoadEncyclopediaFromIsolatedStorage();
@@ -856,7 +860,7 @@ namespace KoreanWar.PC.Views
         {
           var viewModel = this.LayoutRoot.DataContext as EncyclopediaViewModel;
           // A mark in the open article is scrolled to in place. A mark in another article opens
-          // that article through ViewArticlePageCommand.
+          // that article through ViewArticlePageCommand, whose page moves to it once loaded.
           if (viewModel.SelectedArticleId == bookmark.Chapter)
           {
             if (bookmark.imageSource.Equals("\\Images\\Highlight.png"))
@@ -895,6 +899,7 @@ namespace KoreanWar.PC.Views
           }
           else
           {
+            App.SelectedBookmarkVal = bookmark.BookmarkValue + "#" + bookmark.imageSource;
             viewModel.ViewArticlePageCommand.Execute(bookmark.Chapter);
           }
         }
