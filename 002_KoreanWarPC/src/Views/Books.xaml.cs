@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using KoreanWar.PC.ViewModels;
 
 namespace KoreanWar.PC.Views
 {
@@ -70,25 +69,5 @@ namespace KoreanWar.PC.Views
             App.Navigate("/Views/Home.xaml");
         }
         #endregion
-
-        /// <summary>
-        /// Enter in the search box runs the same search as the Search button. Enter elsewhere
-        /// (e.g. in the pager's page box) is left alone, since a search reloads the list.
-        /// </summary>
-        private void LayoutRoot_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
-        {
-            if (e.Key == System.Windows.Input.Key.Enter && e.OriginalSource == Search)
-            {
-                BooksViewModel parentViewModel = LayoutRoot.DataContext as BooksViewModel;
-
-                if (parentViewModel != null)
-                {
-                    // The box's TwoWay binding updates SearchedText only when it loses focus, so
-                    // the text is copied over before the search runs.
-                    parentViewModel.SearchedText = Search.Text;
-                    parentViewModel.SearchCommand.Execute(Search.Text);
-                }
-            }
-        }
     }
 }
