@@ -204,17 +204,14 @@ namespace EpubReader
                 return hits;
             foreach (Chapter chapter in this._chapters)
             {
-                string visible = VisibleText(this._documents[chapter.Href]);
-                int position = 0;
-                int index = visible.IndexOf(text, StringComparison.OrdinalIgnoreCase);
-                while (index >= 0)
+                int count = CountHits(this._documents[chapter.Href], text);
+                for (int position = 0; position < count; position++)
                 {
                     SearchContent hit = new SearchContent();
                     hit.Chapter = chapter.Href;
                     hit.Filename = chapter.Href;
-                    hit.Position = position++;
+                    hit.Position = position;
                     hits.Add(hit);
-                    index = visible.IndexOf(text, index + text.Length, StringComparison.OrdinalIgnoreCase);
                 }
             }
             return hits;
@@ -339,11 +336,24 @@ namespace EpubReader
         }
 
         /// <summary>
-        /// The text a browser shows for a document's body: comments, scripts and styles dropped,
-        /// block tags as a space, other tags removed, entities decoded, white space collapsed. The
-        /// content search of the encyclopedia articles counts its hits in the same text.
+        /// How often text stands in the document's visible text, ignoring case, one hit after
+        /// another: the hits the page script's FindTextByPosition numbers from 0. The content
+        /// search of the encyclopedia articles counts its hits with it too.
         /// </summary>
-        public static string VisibleText(string document)
+        public static int CountHits(string document, string text)
+        {
+            string visible = VisibleText(document);
+            int count = 0;
+            for (int index = visible.IndexOf(text, StringComparison.OrdinalIgnoreCase); index >= 0; index = visible.IndexOf(text, index + text.Length, StringComparison.OrdinalIgnoreCase))
+                count++;
+            return count;
+        }
+
+        /// <summary>
+        /// The text a browser shows for a document's body: comments, scripts and styles dropped,
+        /// block tags as a space, other tags removed, entities decoded, white space collapsed.
+        /// </summary>
+        private static string VisibleText(string document)
         {
             string text = HiddenRegex.Replace(Body(document), string.Empty);
             text = BlockTagRegex.Replace(text, " ");

@@ -67,22 +67,17 @@ namespace KoreanWar.PC.ViewModels
 
                         foreach (XElement article in ObjD.Element("Encyclopedia").Elements("Article").OrderBy(articles => articles.Element("Name").Value))
                         {
-                            // Path holds the article HTML. Hits are counted in its visible text the
-                            // way the page script's FindTextByPosition counts them: ignoring case,
-                            // one after another, from 0.
-                            string visible = Epub.VisibleText(article.Element("Path").Value);
-
-                            int position = 0;
-                            int index = visible.IndexOf(text, StringComparison.OrdinalIgnoreCase);
-                            while (index >= 0)
+                            // Path holds the article HTML. Its hits are numbered from 0 the way the
+                            // page script's FindTextByPosition numbers them.
+                            int count = Epub.CountHits(article.Element("Path").Value, text);
+                            for (int position = 0; position < count; position++)
                             {
                                 SearchResults.Add(new SearchResult
                                 {
                                     ServerEncyclopediaID = int.Parse(article.Element("ServerEncyclopediaID").Value),
                                     Name = article.Element("Name").Value,
-                                    Position = position++
+                                    Position = position
                                 });
-                                index = visible.IndexOf(text, index + text.Length, StringComparison.OrdinalIgnoreCase);
                             }
                         }
                     }
