@@ -529,9 +529,10 @@ var selection1, selection2;
                 if(bookmark.indexOf("";"") != -1)
                    bookmarkString = bookmark.split(';');
                 else
-                    bookmarkString = bookmark;
+                    bookmarkString = [bookmark];
                 selBookmarkFromNoteImage =  bookmarkString[0]+'#command=3';
-                var element = document.getElementById(selBookmarkFromNoteImage);
+                // A standard-selection browser gives the note image the bare bookmark as its id.
+                var element = document.getElementById(window.getSelection ? bookmarkString[0] : selBookmarkFromNoteImage);
                 if(element != null)
                 element.parentNode.removeChild(element);
             }
@@ -546,7 +547,7 @@ var selection1, selection2;
 
                 if( diffX<0 ) {
                     if(window.external != null)
-                    window.external.notify(""Percent:""+totalHeight+"";"");
+                    window.external.notify(""Percent:""+document.body.scrollHeight+"";""+document.body.scrollTop);
                 } else if( diffX>0 ) {
                     // Scroll left
                 } else if( diffY<0 ) {
