@@ -28,9 +28,8 @@ namespace KoreanWar.PC.Converters
                 {
                     if (!string.IsNullOrEmpty( value.ToString()))
                     {
-                        // Keeps the part from the last '/' on, including the slash; IsFileExist
-                        // strips it again.
-                        string fileName = value.ToString().Substring(value.ToString().LastIndexOf('/'));
+                        // Keeps the part after the last '/', or the whole name when it has none.
+                        string fileName = value.ToString().Substring(value.ToString().LastIndexOf('/') + 1);
                         visibility = IsFileExist(fileName);
                     }
                 }
