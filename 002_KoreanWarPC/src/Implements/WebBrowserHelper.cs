@@ -32,10 +32,13 @@ namespace KoreanWar.PC.Implements
             WebBrowser webBrowser = d as WebBrowser;
             if (webBrowser == null)
                 return;
+            // Subscribed once however often the value changes.
+            webBrowser.LoadCompleted -= browser_LoadCompleted;
             webBrowser.LoadCompleted += browser_LoadCompleted;
 
-            var html = e.NewValue.ToString();
-            // Every new value reloads the whole document from the string.
+            var html = (e.NewValue ?? string.Empty).ToString();
+            // Every new value reloads the whole document from the string; a cleared value shows an
+            // empty page.
             webBrowser.NavigateToString(html);
         }
 
