@@ -340,9 +340,17 @@ namespace KoreanWar.PC.ViewModels
             if (((param).ToString().Substring(((param).ToString().LastIndexOf('.')) + 1)) == "pdf")
             {
                 // A PDF is stored at the root of the store under its bare file name. Any earlier
-                // copy is deleted first so the new download replaces it.
+                // copy is deleted first so the new download replaces it; on a failed request, as
+                // for an EPUB, nothing is written and the old copy stays.
                 param = param.Substring(param.LastIndexOf('/') + 1);
                 fileName = param;
+                if (e.Error != null)
+                {
+                    MessageBox.Show("Cannot download book '" + param + "'. Please try it later.");
+                    IsNotDownloading = true;
+                    IsDownloading = false;
+                    return;
+                }
                 using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     try
@@ -471,7 +479,9 @@ namespace KoreanWar.PC.ViewModels
                             MessageBox.Show("Cannot download book '" + param + "'. Please try it later.");
                             IsNotDownloading = true;
                             IsDownloading = false;
-                            BooksItems.Remove(BooksItems[BooksItems.Count - 1]);
+                            if (BooksItems.Count > 0)
+                                BooksItems.Remove(BooksItems[BooksItems.Count - 1]);
+                            LoadbooksData();
                             NotifyPropertyChanged("BooksItems");
                             return;
                         }
