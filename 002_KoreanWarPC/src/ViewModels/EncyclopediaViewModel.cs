@@ -233,8 +233,9 @@ namespace KoreanWar.PC.ViewModels
 
 
             MessageBox.Show("Your Encyclopedia settings are saved now.");
-            // true makes OpenArticle rebuild the page with the new settings even if it is already
-            // a full document.
+            // The list is read again, so the open article's Path is its own body, not the page
+            // built from it before; true makes OpenArticle build the page with the new settings.
+            LoadEncyclopediaFromIsolatedStorage();
             OpenArticle(true);
         }
 
@@ -831,7 +832,8 @@ namespace KoreanWar.PC.ViewModels
                                 // The wrapped document is written back into Path on the shared
                                 // list item. An article that already ends in </html> is therefore
                                 // not wrapped again, unless ApplyViewerSetting asks for it to be
-                                // rebuilt with new settings.
+                                // built with new settings (ApplyViewerSettings reloads the list
+                                // first, so Path is then the article's body).
                                 if (!oJson.Path.EndsWith("</html>") || ApplyViewerSetting)
                                 {
                                     string metaTag = @"<meta name=""viewport"" content=""width=device-width"" />";
@@ -932,7 +934,7 @@ namespace KoreanWar.PC.ViewModels
                         // BaseAddress carries the source URL to webclient_OpenReadCompleted, which
                         // derives the cache file name from it.
                         webclient.BaseAddress = ImgPath;
-                        webclient.OpenReadAsync(new Uri(ImgPath, UriKind.Absolute));
+                        webclient.OpenReadAsync(new Uri(ImgPath, UriKind.Absolute), SelectedArticleId);
                     }
 
                     var strImgStyle = string.Empty;
@@ -1122,8 +1124,11 @@ namespace KoreanWar.PC.ViewModels
                                     }
                                     catch (Exception ex)
                                     {
+                                        // An unreadable file is replaced by a new one that holds
+                                        // this mark: the retry gets the whole message again.
+                                        isoStream.Close();
                                         iso.DeleteFile(FileName);
-                                        SaveBookMarkData(BookMarkValue, SelectedCommand);
+                                        SaveBookMarkData(string.Join("###", arrBookmarkValue), SelectedCommand);
                                         return;
                                     }
 
@@ -1210,7 +1215,8 @@ namespace KoreanWar.PC.ViewModels
                             }
                             catch (Exception exp)
                             {
-
+                                MessageBox.Show(exp.Message);
+                                return;
                             }
                         }
 
@@ -1388,10 +1394,10 @@ namespace KoreanWar.PC.ViewModels
 
                 using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    // The folder comes from ArticleData as it is when the download finishes. The
-                    // file name is the last segment of the URL, which matches the path
-                    // SrcEvaluator checks.
-                    var strImgFolder = App.EncyclopediaFolder + "/id_" + this.ArticleData.ServerEncyclopediaID.ToString();
+                    // The folder is that of the article whose page asked for the image (the request's
+                    // user state), even when another article is open by now. The file name is the
+                    // last segment of the URL, which matches the path SrcEvaluator checks.
+                    var strImgFolder = App.EncyclopediaFolder + "/id_" + e.UserState.ToString();
                     if (!iso.DirectoryExists(strImgFolder))
                         iso.CreateDirectory(strImgFolder);
 
