@@ -363,8 +363,9 @@ namespace KoreanWar.PC.Views
                     string[] pSplit = percent.Split(';');
 
                     // Expects "Percent:a;b" with two numbers, so "Percent:12.5;40" gives 12.5 and
-                    // 40. A missing second part throws IndexOutOfRangeException.
-                    vm.ApplyBookRead(float.Parse(pSplit[0]), float.Parse(pSplit[1]));
+                    // 40, whatever the culture's decimal separator. A missing second part throws
+                    // IndexOutOfRangeException.
+                    vm.ApplyBookRead(float.Parse(pSplit[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(pSplit[1], System.Globalization.CultureInfo.InvariantCulture));
                 }
                     /**Load a chapter based on href**/
                 else if (string.Compare("#", 0, (e.Value).ToString(), 0, 1) == 0)
@@ -541,7 +542,7 @@ namespace KoreanWar.PC.Views
             {
                 String item = (listBox.SelectedItem as ListBoxItem).Content as String;
                 // The menu uses the same command codes as the toolbar buttons. Only the bookmark
-                // entry swallows script errors.
+                // entry catches script errors, and shows their message.
                 switch (item)
                 {
                     case "BookMark":
@@ -551,8 +552,9 @@ namespace KoreanWar.PC.Views
                                 this.SelectedCommand = 0;
                                 this.browseBook.InvokeScript("GetSelectedText");
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                MessageBox.Show(ex.Message);
                             }
                         }
                         break;
