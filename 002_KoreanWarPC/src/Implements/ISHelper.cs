@@ -39,7 +39,8 @@ namespace KoreanWar.PC.Implements
         /// </summary>
         public static void CopyBinaryFile(this IsolatedStorageFile isf, string filename, bool replace = false)
         {
-            if (!isf.FileExists(filename) || replace)
+            // A name with the "/KoreanWar.PC;component/" prefix is stored, and so looked for, without it.
+            if (!isf.FileExists(filename.Contains("KoreanWar.PC") ? filename.Substring(24) : filename) || replace)
                 using (BinaryReader br = new BinaryReader(Application.GetResourceStream(new Uri(filename, UriKind.Relative)).Stream))
                 {
                     if (filename.ToString().Contains("KoreanWar.PC"))
