@@ -24,11 +24,11 @@ namespace EpubReader
     /// </summary>
     public class Epub : IDisposable
     {
-        private static readonly Regex BodyRegex = new Regex(@"<body\b[^>]*>(.*)</body\s*>", Utils.REO_ci | RegexOptions.Singleline);
-        private static readonly Regex ImgSrcRegex = new Regex(@"(<img\b[^>]*?\bsrc\s*=\s*)(""|')(.*?)\2", Utils.REO_ci | RegexOptions.Singleline);
-        private static readonly Regex HiddenRegex = new Regex(@"<!--.*?-->|<(script|style)\b[^>]*>.*?</\1\s*>", Utils.REO_ci | RegexOptions.Singleline);
+        private static readonly Regex BodyRegex = new Regex(@"<body\b[^>]*>(.*)</body\s*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex ImgSrcRegex = new Regex(@"(<img\b[^>]*?\bsrc\s*=\s*)(""|')(.*?)\2", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex HiddenRegex = new Regex(@"<!--.*?-->|<(script|style)\b[^>]*>.*?</\1\s*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         // Tags that break the text into blocks: the browser's find does not match across them.
-        private static readonly Regex BlockTagRegex = new Regex(@"</?(p|div|h[1-6]|br|hr|li|ul|ol|dl|dt|dd|table|tr|td|th|blockquote|pre)\b[^>]*>", Utils.REO_ci);
+        private static readonly Regex BlockTagRegex = new Regex(@"</?(p|div|h[1-6]|br|hr|li|ul|ol|dl|dt|dd|table|tr|td|th|blockquote|pre)\b[^>]*>", RegexOptions.IgnoreCase);
         private static readonly Regex TagRegex = new Regex(@"<[^>]*>");
         private static readonly Regex EntityRegex = new Regex(@"&(#[xX][0-9a-fA-F]+|#[0-9]+|[a-zA-Z]+);");
         private static readonly Regex SpaceRegex = new Regex(@"\s+");

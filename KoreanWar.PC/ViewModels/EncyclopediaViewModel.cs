@@ -901,7 +901,7 @@ namespace KoreanWar.PC.ViewModels
             // For <img class="x" src="a/b.png"> the groups are prefix <img class="x" src=", src
             // a/b.png and suffix ">. SrcEvaluator replaces the whole matched tag, so the tag's
             // other attributes are not kept.
-            return System.Text.RegularExpressions.Regex.Replace(html, @"(?<prefix><\w+[^>]*?src\s*=\s*(""|'))(?<src>[^""']+)(?<suffix>(""|')[^>]*>)", new System.Text.RegularExpressions.MatchEvaluator(this.SrcEvaluator), Utils.REO_ci);
+            return System.Text.RegularExpressions.Regex.Replace(html, @"(?<prefix><\w+[^>]*?src\s*=\s*(""|'))(?<src>[^""']+)(?<suffix>(""|')[^>]*>)", new System.Text.RegularExpressions.MatchEvaluator(this.SrcEvaluator), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
         private string SrcEvaluator(System.Text.RegularExpressions.Match match)

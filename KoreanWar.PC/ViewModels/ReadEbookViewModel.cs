@@ -248,8 +248,8 @@ namespace KoreanWar.PC.ViewModels
             // The book's PNG and JPEG images (data: URIs), the ones BitmapImage decodes, hand their
             // source to the page for the image window; links to other documents of the book come
             // back as "#href".
-            html = Regex.Replace(html, @"<img\b(?=[^>]*\ssrc\s*=\s*[""']data:image/(?:png|jpe?g);)", @"<img onclick=""PopupImageStream(this)""", Utils.REO_ci);
-            html = Regex.Replace(html, @"(?<prefix><a\s[^>]*?)href\s*=\s*(?<q>[""'])(?<href>[^""'#:][^""':]*)\k<q>", new MatchEvaluator(this.LinkEvaluator), Utils.REO_ci);
+            html = Regex.Replace(html, @"<img\b(?=[^>]*\ssrc\s*=\s*[""']data:image/(?:png|jpe?g);)", @"<img onclick=""PopupImageStream(this)""", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, @"(?<prefix><a\s[^>]*?)href\s*=\s*(?<q>[""'])(?<href>[^""'#:][^""':]*)\k<q>", new MatchEvaluator(this.LinkEvaluator), RegexOptions.IgnoreCase);
 
             ChapterHtml = BuildPage(chapter.Title, html);
         }
