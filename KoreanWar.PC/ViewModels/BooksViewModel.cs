@@ -145,13 +145,13 @@ namespace KoreanWar.PC.ViewModels
             strProgressValue = string.Empty;
 
             this.GoBackCommand = new DelegateCommand(this.GoBack);
-            this.SearchCommand = new DelegateCommand(this.Seach);
+            this.SearchCommand = new DelegateCommand(this.Search);
             this.ClearCommand = new DelegateCommand(this.clearSearch);
             this.DownloadBookCommand = new DelegateCommand(this.DownloadBook);
             this.ViewBookCommand = new DelegateCommand(this.ViewBook);
             this.DeleteBookCommand = new DelegateCommand(this.DeleteBook);
             this.OnVisitWebsiteCommand = new DelegateCommand(this.VisitWebsite);
-            this.SyncBooksListCommand = new DelegateCommand(this.LoadBooksListFormServer);
+            this.SyncBooksListCommand = new DelegateCommand(this.LoadBooksListFromServer);
         }
         private void GoBack(object param)
         {
@@ -164,7 +164,7 @@ namespace KoreanWar.PC.ViewModels
         /// The search reloads the cached list, and LoadBooksFromIsolatedStorage applies
         /// SearchedText as the filter.
         /// </summary>
-        private void Seach(object param)
+        private void Search(object param)
         {
             try
             {
@@ -181,7 +181,7 @@ namespace KoreanWar.PC.ViewModels
             {
                 // Clearing the text and reloading shows the whole cached list again.
                 SearchedText = string.Empty;                
-                Seach(SearchedText);
+                Search(SearchedText);
             }
             catch (Exception e)
             {
@@ -192,16 +192,14 @@ namespace KoreanWar.PC.ViewModels
         {
             try
             {
-                long actualFreeSpace = _RequiredFreeSpace;
-
                 using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    if (isoStore.AvailableFreeSpace < actualFreeSpace)
+                    if (isoStore.AvailableFreeSpace < _RequiredFreeSpace)
                     {
                         // Silverlight grants a quota increase only from a user-initiated handler
                         // such as a button click, and asks the user first. When free space is
                         // under 200 MB the request adds 200 MB on top of the current quota.
-                        if (isoStore.IncreaseQuotaTo(isoStore.Quota + actualFreeSpace))
+                        if (isoStore.IncreaseQuotaTo(isoStore.Quota + _RequiredFreeSpace))
                         {
                         }
                         else
@@ -269,24 +267,24 @@ namespace KoreanWar.PC.ViewModels
         /// </summary>
         void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double receive = Double.Parse(e.BytesReceived.ToString());
-            double total = Double.Parse(e.TotalBytesToReceive.ToString());
+            double receive = e.BytesReceived;
+            double total = e.TotalBytesToReceive;
             double percentage = receive / total * 100;
             int convertedPercentage = int.Parse(Math.Floor(percentage).ToString());
             ProgressValue = convertedPercentage;
-            strProgressValue = int.Parse(Math.Floor(percentage).ToString()) + "%";
+            strProgressValue = convertedPercentage + "%";
         }
         /// <summary>
         /// Same computation as DownloadProgressChanged, attached to the book-list request.
         /// </summary>
         void webclient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double receive = Double.Parse(e.BytesReceived.ToString());
-            double total = Double.Parse(e.TotalBytesToReceive.ToString());
+            double receive = e.BytesReceived;
+            double total = e.TotalBytesToReceive;
             double percentage = receive / total * 100;
             int convertedPercentage = int.Parse(Math.Floor(percentage).ToString());
             ProgressValue = convertedPercentage;
-            strProgressValue = int.Parse(Math.Floor(percentage).ToString()) + "%";
+            strProgressValue = convertedPercentage + "%";
         }
         /// <summary>
         /// Copies a resource packaged with the application into isolated storage once. An existing
@@ -330,14 +328,14 @@ namespace KoreanWar.PC.ViewModels
         }
         void webclient_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
-            string param = ((IsolatedStorageSettings.ApplicationSettings["FileName"]).ToString());
+            string param = IsolatedStorageSettings.ApplicationSettings["FileName"].ToString();
             IsolatedStorageSettings.ApplicationSettings.Remove("FileName");
             string fileName;
             #region for Pdf file
             // The extension after the last '.' decides the branch, compared case-sensitively, so
             // only a lower-case "pdf" link takes the PDF path and everything else is treated as
             // EPUB.
-            if (((param).ToString().Substring(((param).ToString().LastIndexOf('.')) + 1)) == "pdf")
+            if (param.Substring(param.LastIndexOf('.') + 1) == "pdf")
             {
                 // A PDF is stored at the root of the store under its bare file name. Any earlier
                 // copy is deleted first so the new download replaces it; on a failed request, as
@@ -390,7 +388,7 @@ namespace KoreanWar.PC.ViewModels
                                         receive = byteCount / totalBytes * 100;
                                         int convertedReceive = int.Parse(Math.Floor(receive).ToString());
                                         ProgressValue = convertedReceive;
-                                        strProgressValue = int.Parse(Math.Floor(receive).ToString()) + "%";
+                                        strProgressValue = convertedReceive + "%";
                                     }
                                 }
                             }
@@ -469,7 +467,7 @@ namespace KoreanWar.PC.ViewModels
                                         receive = byteCount / totalBytes * 100;
                                         int convertedReceive = int.Parse(Math.Floor(receive).ToString());
                                         ProgressValue = convertedReceive;
-                                        strProgressValue = int.Parse(Math.Floor(receive).ToString()) + "%";
+                                        strProgressValue = convertedReceive + "%";
                                     }
                                 }
                             }
@@ -487,23 +485,21 @@ namespace KoreanWar.PC.ViewModels
                         }
 
 
-                        // The variable names are crossed: toc_filename holds cover.png and
-                        // cover_filename holds toc.txt. Old copies are deleted before the new ones
-                        // are extracted.
-                        string toc_filename = folderName + @"/cover.png";
-                        if (isf.FileExists(toc_filename))
-                            isf.DeleteFile(toc_filename);
-
-                        string cover_filename = folderName + @"/toc.txt";
+                        // Old copies are deleted before the new ones are extracted.
+                        string cover_filename = folderName + @"/cover.png";
                         if (isf.FileExists(cover_filename))
                             isf.DeleteFile(cover_filename);
+
+                        string toc_filename = folderName + @"/toc.txt";
+                        if (isf.FileExists(toc_filename))
+                            isf.DeleteFile(toc_filename);
 
                         // Both side files are always created. Each is left empty when the EPUB has
                         // no cover or no table of contents, and an empty toc.txt never matches a
                         // non-empty search.
                         using (IsolatedStorageFileStream stream = isf.OpenFile(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                        using (IsolatedStorageFileStream coverStream = new IsolatedStorageFileStream(cover_filename, System.IO.FileMode.Create, System.IO.FileAccess.Write, isf))
                         using (IsolatedStorageFileStream tocStream = new IsolatedStorageFileStream(toc_filename, System.IO.FileMode.Create, System.IO.FileAccess.Write, isf))
-                        using (IsolatedStorageFileStream contentStream = new IsolatedStorageFileStream(cover_filename, System.IO.FileMode.Create, System.IO.FileAccess.Write, isf))
                         {
                             using (Epub reader = new Epub(stream))
                             {
@@ -511,7 +507,7 @@ namespace KoreanWar.PC.ViewModels
                                 {
                                     // The cover is stored as Base64 text, not as image bytes, so
                                     // whatever reads cover.png must decode it first.
-                                    using (StreamWriter sw = new StreamWriter(tocStream))
+                                    using (StreamWriter sw = new StreamWriter(coverStream))
                                     {
                                         sw.Write(reader.CoverImageBase64);
                                         sw.Close();
@@ -523,7 +519,7 @@ namespace KoreanWar.PC.ViewModels
                                 string tocText = reader.GetTableOfContentAsPlaintext();
                                 if (!String.IsNullOrEmpty(tocText))
                                 {
-                                    using (StreamWriter sw = new StreamWriter(contentStream))
+                                    using (StreamWriter sw = new StreamWriter(tocStream))
                                     {
                                         sw.Write(tocText);
                                         sw.Close();
@@ -531,8 +527,8 @@ namespace KoreanWar.PC.ViewModels
                                     }
                                 }
                             }
-                            tocStream.Close();
-                            tocStream.Dispose();
+                            coverStream.Close();
+                            coverStream.Dispose();
                             stream.Close();
                             stream.Dispose();
                         }
@@ -556,7 +552,7 @@ namespace KoreanWar.PC.ViewModels
             // The full link goes into settings for the viewer page before the branch, so it is set
             // for both PDF and EPUB.
             IsolatedStorageSettings.ApplicationSettings["PDFFileName"] = param;
-            if (((param).ToString().Substring(((param).ToString().LastIndexOf('.')) + 1)) == "pdf")
+            if (param.ToString().Substring(param.ToString().LastIndexOf('.') + 1) == "pdf")
             {
                 // On macOS a PDF is opened through a hyperlink to the encoded link instead of the
                 // in-app PDF viewer page.
@@ -589,7 +585,7 @@ namespace KoreanWar.PC.ViewModels
             {
                 // The per-book folder under EPubFolder is removed, and a PDF stored at the store
                 // root. A name with no '.' makes Substring(0, -1) throw.
-                string fileName = param.ToString().Substring((param.ToString().LastIndexOf('/')) + 1);
+                string fileName = param.ToString().Substring(param.ToString().LastIndexOf('/') + 1);
                 string FolderName = App.EPubFolder + @"/" + fileName.Substring(0, fileName.LastIndexOf("."));
                 using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
                 {
@@ -599,11 +595,11 @@ namespace KoreanWar.PC.ViewModels
                     {
                         // Isolated storage deletes only an empty directory, so every file in the
                         // folder has to go before DeleteDirectory.
-                        string[] str = isf.GetFileNames(FolderName + @"/*");
-                        foreach (string st in str)
+                        string[] fileNames = isf.GetFileNames(FolderName + @"/*");
+                        foreach (string name in fileNames)
                         {
-                            if (isf.FileExists(FolderName + @"/" + st))
-                                isf.DeleteFile(FolderName + @"/" + st);
+                            if (isf.FileExists(FolderName + @"/" + name))
+                                isf.DeleteFile(FolderName + @"/" + name);
                         }
                         isf.DeleteDirectory(FolderName);
                     }
@@ -615,16 +611,16 @@ namespace KoreanWar.PC.ViewModels
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;
-        private string _myText;
+        private string _searchedText;
         public string SearchedText
         {
             get
             {
-                return _myText;
+                return _searchedText;
             }
             set
             {
-                _myText = value;
+                _searchedText = value;
                 NotifyPropertyChanged("SearchedText");
             }
         }
@@ -734,7 +730,7 @@ namespace KoreanWar.PC.ViewModels
                     using (IsolatedStorageFileStream fileStream = isf.OpenFile(path, FileMode.Open))
                     using (StreamReader reader = new StreamReader(fileStream))
                     {
-                        using (XmlReader xmlReader = XmlReader.Create((fileStream)))
+                        using (XmlReader xmlReader = XmlReader.Create(fileStream))
                         {
                             XDocument document = XDocument.Load(xmlReader);
                             List<EBook> lstEBooks = new List<EBook>();
@@ -765,22 +761,21 @@ namespace KoreanWar.PC.ViewModels
                                 {
                                     foreach (EBook ebook in lstBook)
                                     {
-                                        EBook currentEbook = ebook;
                                         // Matching is case-insensitive and goes from cheapest to
                                         // dearest. Name first, then the stored TOC, then a
                                         // full-text scan of the EPUB, which runs only when the
                                         // earlier checks fail. PDFs can match only by name.
-                                        if (currentEbook.Name.ToLower().Contains(SearchedText.ToLower()))
+                                        if (ebook.Name.ToLower().Contains(SearchedText.ToLower()))
                                         {
-                                            lstEBooks.Add(currentEbook);
+                                            lstEBooks.Add(ebook);
                                         }
-                                        else if (currentEbook.Path.Substring(currentEbook.Path.LastIndexOf('.') + 1) == "epub" && HasInToc(currentEbook.Path, isf))
+                                        else if (ebook.Path.Substring(ebook.Path.LastIndexOf('.') + 1) == "epub" && HasInToc(ebook.Path, isf))
                                         {
-                                            lstEBooks.Add(currentEbook);
+                                            lstEBooks.Add(ebook);
                                         }
-                                        else if (currentEbook.Path.Substring(currentEbook.Path.LastIndexOf('.') + 1) == "epub" && HasInBook(currentEbook.Path, isf))
+                                        else if (ebook.Path.Substring(ebook.Path.LastIndexOf('.') + 1) == "epub" && HasInBook(ebook.Path, isf))
                                         {
-                                            lstEBooks.Add(currentEbook);
+                                            lstEBooks.Add(ebook);
                                         }
                                     }
                                 }
@@ -799,8 +794,7 @@ namespace KoreanWar.PC.ViewModels
                             List<EBook> pageResults = new List<EBook>();
                             foreach (EBook ebook in lstEBooks)
                             {
-                                EBook currentEbook = ebook;
-                                pageResults.Add(currentEbook);
+                                pageResults.Add(ebook);
                             }
                             BooksItems = pageResults;
                             BookList = new PagedCollectionView(BooksItems);
@@ -825,11 +819,11 @@ namespace KoreanWar.PC.ViewModels
                 {
                     // With no cached list the server is asked, and its completion handler writes
                     // Ebooks.xml and calls back into this method.
-                    LoadBooksListFormServer();
+                    LoadBooksListFromServer();
                 }
             }
         }
-        private void LoadBooksListFormServer(object param = null)
+        private void LoadBooksListFromServer(object param = null)
         {
             if (NetworkInterface.GetIsNetworkAvailable())
             {
@@ -854,7 +848,7 @@ namespace KoreanWar.PC.ViewModels
         }
         void webclient_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-            string EBookList = string.Empty;
+            string booksJson = string.Empty;
             if (e.Error != null)
             {
                 IsDownloading = false;
@@ -866,10 +860,10 @@ namespace KoreanWar.PC.ViewModels
             {
                 try
                 {
-                    EBookList = e.Result;
+                    booksJson = e.Result;
                     // The raw JSON is kept in settings under "BooksItems" in addition to the XML
                     // cache written below.
-                    userSettings["BooksItems"] = EBookList;
+                    userSettings["BooksItems"] = booksJson;
                 }
                 catch (Exception er)
                 {
@@ -878,11 +872,11 @@ namespace KoreanWar.PC.ViewModels
                 try
                 {
 
-                    JsonSerializerSettings IsoSettings = new JsonSerializerSettings();
+                    JsonSerializerSettings jsonSettings = new JsonSerializerSettings();
                     // Deserializing under App.CultureString makes numbers and dates in the
                     // response parse in that culture, not the browser's.
-                    IsoSettings.Culture = new System.Globalization.CultureInfo(App.CultureString);
-                    model = !string.IsNullOrEmpty(EBookList) ? JsonConvert.DeserializeObject<ReturnBase>(EBookList, IsoSettings) : new ReturnBase();
+                    jsonSettings.Culture = new System.Globalization.CultureInfo(App.CultureString);
+                    model = !string.IsNullOrEmpty(booksJson) ? JsonConvert.DeserializeObject<ReturnBase>(booksJson, jsonSettings) : new ReturnBase();
                     // Element names here must match the ones LoadBooksFromIsolatedStorage reads;
                     // renaming one side breaks the cache. LINQ to XML writes PublishDate in ISO
                     // 8601 form, which DateTime.Parse reads back.
