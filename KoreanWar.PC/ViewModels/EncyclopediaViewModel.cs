@@ -48,7 +48,6 @@ namespace KoreanWar.PC.ViewModels
             NextArticleCommand = new DelegateCommand(NextArticle);
             ClearCommand = new DelegateCommand(clearSearch);
             DeleteBookmarkCommand = new DelegateCommand(DeleteBookmark);
-            ApplyViewerSettingsCommand = new DelegateCommand(ApplyViewerSettings);
             
 
             // Coming back from an article restores the saved filter. The TextToSearch setter loads
@@ -109,7 +108,7 @@ namespace KoreanWar.PC.ViewModels
         //Filters the collection of encyclopedia articles based on the search text
         private void Search(object param)
         {
-            this.MyText = TextToSearch;
+            this.SearchedText = TextToSearch;
             LoadEncyclopediaFromIsolatedStorage();
         }
 
@@ -243,8 +242,6 @@ namespace KoreanWar.PC.ViewModels
         {
             using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                var lastSelectedArticle = SelectedArticleId;
-
                 var strEncyFolder = App.EncyclopediaFolder;
                 var FileName = strEncyFolder + "/BookMarks.xml";
 
@@ -260,12 +257,12 @@ namespace KoreanWar.PC.ViewModels
                         {
                             using (var sr = new StreamReader(isoStream))
                             {
-                                using (XmlReader settingFileReader = XmlReader.Create(isoStream))
+                                using (XmlReader xmlReader = XmlReader.Create(isoStream))
                                 {
-                                    XDocument ObjD = XDocument.Load(settingFileReader);
+                                    XDocument document = XDocument.Load(xmlReader);
                                     // Every BookMark element in the file is read, whatever its
                                     // Chapter.
-                                    lstBookmarks = (from d in ObjD.Descendants("BookMark")
+                                    lstBookmarks = (from d in document.Descendants("BookMark")
                                                     select new Bookmark()
                                                     {
                                                         ID = (string)d.Element("ID"),
@@ -276,8 +273,8 @@ namespace KoreanWar.PC.ViewModels
                                                         imageSource = (string)d.Element("Image"),
                                                         NoteText = (string)d.Element("Note")
                                                     }).ToList();
-                                    settingFileReader.Close();
-                                    settingFileReader.Dispose();
+                                    xmlReader.Close();
+                                    xmlReader.Dispose();
                                 }
                                 sr.DiscardBufferedData();
                                 sr.Close();
@@ -296,8 +293,8 @@ namespace KoreanWar.PC.ViewModels
                             // SaveBookMarkData). A null or non-Base64 value throws here, the
                             // exception is swallowed, and the lists keep only the items already
                             // sorted.
-                            item.BookmarkValue = ConvertBackToBase64String(item.BookmarkValue);
-                            item.SelectedText = ConvertBackToBase64String(item.SelectedText);
+                            item.BookmarkValue = ConvertFromBase64String(item.BookmarkValue);
+                            item.SelectedText = ConvertFromBase64String(item.SelectedText);
                             // The Image path decides the list: highlight, note, and everything
                             // else (bookmark and last position) goes to BookmarkData. Entries with
                             // no Image element are not listed.
@@ -337,18 +334,16 @@ namespace KoreanWar.PC.ViewModels
         {
             UTF8Encoding utf8 = new UTF8Encoding();
             byte[] converted = utf8.GetBytes(OriginalString);
-            OriginalString = Convert.ToBase64String(converted);
-            return OriginalString;
+            return Convert.ToBase64String(converted);
         }
 
         /// <summary>
         /// Inverse of ConvertToBase64String: "SGk=" gives "Hi". Throws on null or non-Base64 input.
         /// </summary>
-        public static string ConvertBackToBase64String(string Base64String)
+        public static string ConvertFromBase64String(string Base64String)
         {
-            byte[] converted2 = Convert.FromBase64String(Base64String);
-            string output = Encoding.UTF8.GetString(converted2, 0, converted2.Length);
-            return output;
+            byte[] converted = Convert.FromBase64String(Base64String);
+            return Encoding.UTF8.GetString(converted, 0, converted.Length);
         }
 
         // delete the bookmark 
@@ -358,8 +353,6 @@ namespace KoreanWar.PC.ViewModels
             {
                 using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    var lastSelectedArticle = SelectedArticleId;
-
                     var strEncyFolder = App.EncyclopediaFolder;
                     var FileName = strEncyFolder + "/BookMarks.xml";
 
@@ -431,10 +424,10 @@ namespace KoreanWar.PC.ViewModels
             // name-sorted EncyclopediaItems, so it stays within the current results. At the first
             // item nothing happens.
             int selArticleID = int.Parse(this.SelectedArticleId);
-            var previousArticle = EncyclopediaItems.FirstOrDefault(t => t.ServerEncyclopediaID.Equals(selArticleID));
-            if (previousArticle != null)
+            var currentArticle = EncyclopediaItems.FirstOrDefault(t => t.ServerEncyclopediaID.Equals(selArticleID));
+            if (currentArticle != null)
             {
-                int selArticle = EncyclopediaItems.IndexOf(previousArticle);
+                int selArticle = EncyclopediaItems.IndexOf(currentArticle);
                 if (selArticle > 0)
                 {
                     selArticle = selArticle - 1;
@@ -498,15 +491,15 @@ namespace KoreanWar.PC.ViewModels
                         using (var sr = new StreamReader(settingStream))
                         using (XmlReader settingFileReader = XmlReader.Create(settingStream))
                         {
-                            XDocument ObjD = XDocument.Load(settingFileReader);
+                            XDocument document = XDocument.Load(settingFileReader);
 
                             // Values are parsed in this order. A missing element or an unknown
                             // name throws at that point and the exception is swallowed. Values
                             // parsed before the failure stay applied; the rest keep their current
                             // values.
-                            this.Margin = (Margins)Enum.Parse(typeof(Margins), ObjD.Root.Element("Margin").Value, true);
-                            this.FontSize = (FontSizes)Enum.Parse(typeof(FontSizes), ObjD.Root.Element("FontSizes").Value, true);
-                            this.ColorMode = (ColorMode)Enum.Parse(typeof(ColorMode), ObjD.Root.Element("ColorModes").Value, true);
+                            this.Margin = (Margins)Enum.Parse(typeof(Margins), document.Root.Element("Margin").Value, true);
+                            this.FontSize = (FontSizes)Enum.Parse(typeof(FontSizes), document.Root.Element("FontSizes").Value, true);
+                            this.ColorMode = (ColorMode)Enum.Parse(typeof(ColorMode), document.Root.Element("ColorModes").Value, true);
                         }
                     }
                 }
@@ -525,14 +518,14 @@ namespace KoreanWar.PC.ViewModels
 
         #endregion
 
-        private string _myText = string.Empty;
-        public string MyText
+        private string _searchedText = string.Empty;
+        public string SearchedText
         {
-            get { return _myText; }
+            get { return _searchedText; }
             set
             {
-                _myText = value;
-                NotifyPropertyChanged("MyText");
+                _searchedText = value;
+                NotifyPropertyChanged("SearchedText");
             }
         }
 
@@ -583,7 +576,7 @@ namespace KoreanWar.PC.ViewModels
 
         #endregion
 
-        #region Selectedd Article Id Variable
+        #region Selected Article Id Variable
 
         private string _SelectedArticleId = String.Empty;
 
@@ -770,10 +763,8 @@ namespace KoreanWar.PC.ViewModels
 
         private void OpenArticle(bool ApplyViewerSetting = false)
         {
-            var SelectedEncyclopedia = SelectedArticleId.ToString();
-
             var strJScript = @"<script type='text/javascript' language='javascript'>";
-            var strJScript1 = string.Empty;
+            var strSerializerScript = string.Empty;
 
             var FileName = App.EncyclopediaFolder + @"/" + "Encyclopedia.xml";
 
@@ -797,7 +788,7 @@ namespace KoreanWar.PC.ViewModels
                 {
                     using (IsolatedStorageFileStream readStream = iso.OpenFile("Scripts/rangy-serializer.js", FileMode.Open))
                     using (StreamReader readFile = new StreamReader(readStream))
-                        strJScript1 = readFile.ReadToEnd();
+                        strSerializerScript = readFile.ReadToEnd();
                 }
             }
 
@@ -815,26 +806,26 @@ namespace KoreanWar.PC.ViewModels
                             // The article is looked up in EncyclopediaItems (filtered only when
                             // the id is in the filter, see above). An unknown id opens nothing and
                             // leaves ArticleData as it was. SelectedArticleId must parse as an integer.
-                            var oJson = EncyclopediaItems.FirstOrDefault(e=>e.ServerEncyclopediaID.Equals(int.Parse(SelectedArticleId)));
+                            var article = EncyclopediaItems.FirstOrDefault(e=>e.ServerEncyclopediaID.Equals(int.Parse(SelectedArticleId)));
 
-                            if (oJson != null)
+                            if (article != null)
                             {
 
-                                var CurrentArticle = EncyclopediaItems.IndexOf(oJson);
+                                var articleIndex = EncyclopediaItems.IndexOf(article);
                                 // Shows the one-based position in the filtered list: the third of
                                 // 40 items gives "3 / 40".
-                                this.ArticlesPosText = (CurrentArticle + 1).ToString() + " / " + EncyclopediaItems.Count.ToString();
+                                this.ArticlesPosText = (articleIndex + 1).ToString() + " / " + EncyclopediaItems.Count.ToString();
 
                                 // Images are embedded again on every open, including into HTML
                                 // wrapped by an earlier call.
-                                oJson.Path = EmbedImages(oJson.Path);
+                                article.Path = EmbedImages(article.Path);
 
                                 // The wrapped document is written back into Path on the shared
                                 // list item. An article that already ends in </html> is therefore
                                 // not wrapped again, unless ApplyViewerSetting asks for it to be
                                 // built with new settings (ApplyViewerSettings reloads the list
                                 // first, so Path is then the article's body).
-                                if (!oJson.Path.EndsWith("</html>") || ApplyViewerSetting)
+                                if (!article.Path.EndsWith("</html>") || ApplyViewerSetting)
                                 {
                                     string metaTag = @"<meta name=""viewport"" content=""width=device-width"" />";
                                     metaTag += @"<style type=""text/css"">img{max-width:280px;}</style>";
@@ -847,7 +838,7 @@ namespace KoreanWar.PC.ViewModels
                                     var backColor = "#" + ArrColorMode[0];
                                     var foreColor = "#" + ArrColorMode[1];
 
-                                    var strMeta2 = @"<body onmouseup=onMouseUp(); style=""font-size:" + this.FontSize.GetStringValue() + @";padding:" + this.Margin.GetStringValue() + @";background-color:" + backColor + @";color:" + foreColor + @""">";
+                                    var strBodyTag = @"<body onmouseup=onMouseUp(); style=""font-size:" + this.FontSize.GetStringValue() + @";padding:" + this.Margin.GetStringValue() + @";background-color:" + backColor + @";color:" + foreColor + @""">";
 
                                     // A non-empty Position swaps in a body that calls
                                     // FindTextByPosition on load with the saved search text. Its
@@ -863,15 +854,15 @@ namespace KoreanWar.PC.ViewModels
                                         // within an attribute, which is why it goes through
                                         // EncodeJsString. Position is inserted unquoted, so it
                                         // must be plain number text.
-                                        strMeta2 = "<body onmouseup='onMouseUp();' onkeydown='keyPress(event)' onload='FindTextByPosition(\"" + EncodeJsString(SearchText) + "\"," + Position + "); window.external.notify(\"window.onload\");'  style=\"font-size:" + this.FontSize.GetStringValue() + ";padding:" + this.Margin.GetStringValue() + ";background-color:" + backColor + ";color:" + foreColor + "\">";
+                                        strBodyTag = "<body onmouseup='onMouseUp();' onkeydown='keyPress(event)' onload='FindTextByPosition(\"" + EncodeJsString(SearchText) + "\"," + Position + "); window.external.notify(\"window.onload\");'  style=\"font-size:" + this.FontSize.GetStringValue() + ";padding:" + this.Margin.GetStringValue() + ";background-color:" + backColor + ";color:" + foreColor + "\">";
                                     }
 
-                                    oJson.Path = string.Format(HtmlRenderor._HtmlTemplate, oJson.Name, metaTag,
-                                    strMeta2 + oJson.Path, string.Empty,
-                                    strJScript + ' ' + strJScript1 + ' ' + HtmlRenderor.JSMethods);
+                                    article.Path = string.Format(HtmlRenderor._HtmlTemplate, article.Name, metaTag,
+                                    strBodyTag + article.Path, string.Empty,
+                                    strJScript + ' ' + strSerializerScript + ' ' + HtmlRenderor.JSMethods);
                                 }
 
-                                this.ArticleData = oJson;
+                                this.ArticleData = article;
                             }
                         }
                     }
@@ -912,7 +903,7 @@ namespace KoreanWar.PC.ViewModels
             // Cached images live under id_<article id>/ and are keyed only by the last URL
             // segment. Two images with the same file name in one article share one cache file:
             // .../a/map.png and .../b/map.png both map to id_12/map.png.
-            var strImgSource = App.EncyclopediaFolder + "/id_" + SelectedArticleId.ToString() + "/" + strImgName;
+            var strImgSource = App.EncyclopediaFolder + "/id_" + SelectedArticleId + "/" + strImgName;
 
 
             #region Check for Image on Isolated Storage
@@ -956,9 +947,7 @@ namespace KoreanWar.PC.ViewModels
                     }
 
                     // return image tag pointing to the original source
-                    var strBase641 = "<img onclick='PopupImage(\"" + EncodeJsString(ImgPath) + "\")' src=\"" + ImgPath + "\" " + strImgStyle + " />";
-
-                    return strBase641;
+                    return "<img onclick='PopupImage(\"" + EncodeJsString(ImgPath) + "\")' src=\"" + ImgPath + "\" " + strImgStyle + " />";
                 }
 
                 #endregion
@@ -989,9 +978,7 @@ namespace KoreanWar.PC.ViewModels
                     var imgSource = "file://" + strImgSource;
 
                     // return image base64 string
-                    var strBase64 = "<img onclick='PopupImage(\"" + EncodeJsString(imgSource) + "\")' src=\"data:image/png;base64," + imgBase64String + "\" " + strImgStyle + " />";
-
-                    return strBase64;
+                    return "<img onclick='PopupImage(\"" + EncodeJsString(imgSource) + "\")' src=\"data:image/png;base64," + imgBase64String + "\" " + strImgStyle + " />";
                 }
 
                 #endregion
@@ -1027,8 +1014,6 @@ namespace KoreanWar.PC.ViewModels
 
                     using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
                     {
-                        var lastSelectedArticle = SelectedArticleId;
-
                         var strEncyFolder = App.EncyclopediaFolder;
                         var FileName = strEncyFolder + "/BookMarks.xml";
 
@@ -1157,13 +1142,13 @@ namespace KoreanWar.PC.ViewModels
                                     }
                                     // An entry with the same encoded value is not duplicated. Only
                                     // its Note is replaced; its text and type stay as first saved.
-                                    var ItemNotExists = xml.Root.Elements("BookMark").Where((item) => item.Element("BookmarkValue").Value == BookMarkValue);
-                                    if (ItemNotExists.Any())
+                                    var existingItems = xml.Root.Elements("BookMark").Where((item) => item.Element("BookmarkValue").Value == BookMarkValue);
+                                    if (existingItems.Any())
                                     {
 
-                                        var rows = ItemNotExists.FirstOrDefault();
+                                        var row = existingItems.FirstOrDefault();
                                          
-                                        rows.Element("Note").Value = notetext;
+                                        row.Element("Note").Value = notetext;
 
                                     }
                                     else
@@ -1242,14 +1227,14 @@ namespace KoreanWar.PC.ViewModels
             // Setting the filter reloads the cached list first, so the old list stays visible
             // until the download completes.
             TextToSearch = string.Empty;
-            LoadEncyclopediaFormServer();
+            LoadEncyclopediaFromServer();
         }
 
         /// <summary>
         /// This check only confirms that a network interface is available. A request can still
         /// fail; that is reported in webclient_DownloadStringCompleted.
         /// </summary>
-        private void LoadEncyclopediaFormServer(object param = null)
+        private void LoadEncyclopediaFromServer(object param = null)
         {
             if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
             {
@@ -1286,11 +1271,11 @@ namespace KoreanWar.PC.ViewModels
                     {
                         using (var isoStream = iso.OpenFile(FileName, FileMode.Open))
                         using (var sr = new StreamReader(isoStream))
-                        using (XmlReader settingFileReader = XmlReader.Create(isoStream))
+                        using (XmlReader xmlReader = XmlReader.Create(isoStream))
                         {
-                            XDocument ObjD = XDocument.Load(settingFileReader);
+                            XDocument document = XDocument.Load(xmlReader);
 
-                            List<KWEntities.Encyclopedia> lstJSON = null;
+                            List<KWEntities.Encyclopedia> lstArticles = null;
 
                             // There are three filter modes. Empty or "All" lists everything. Two
                             // or more characters match anywhere in Name or Path, ignoring case. A
@@ -1299,7 +1284,7 @@ namespace KoreanWar.PC.ViewModels
                             // contains "ko". Every mode sorts by Name.
                             if (string.IsNullOrEmpty(this.TextToSearch) || this.TextToSearch.Equals("All"))
                             {
-                                lstJSON = (from articles in ObjD.Element("Encyclopedia").Elements("Article").OrderBy(articles => articles.Element("Name").Value)
+                                lstArticles = (from articles in document.Element("Encyclopedia").Elements("Article").OrderBy(articles => articles.Element("Name").Value)
                                            select new KWEntities.Encyclopedia
                                            {
 
@@ -1318,7 +1303,7 @@ namespace KoreanWar.PC.ViewModels
                             {
                                 // Path holds the article HTML (see OpenArticle), so a match here
                                 // can come from markup as well as from visible text.
-                                lstJSON = (from articles in ObjD.Element("Encyclopedia").Elements("Article").Where(articles => articles.Element("Name").Value.ToLower().Contains(this.TextToSearch.ToLower()) || articles.Element("Path").Value.ToLower().Contains(this.TextToSearch.ToLower())).OrderBy(articles => articles.Element("Name").Value)
+                                lstArticles = (from articles in document.Element("Encyclopedia").Elements("Article").Where(articles => articles.Element("Name").Value.ToLower().Contains(this.TextToSearch.ToLower()) || articles.Element("Path").Value.ToLower().Contains(this.TextToSearch.ToLower())).OrderBy(articles => articles.Element("Name").Value)
                                            select new KWEntities.Encyclopedia
                                            {
 
@@ -1335,7 +1320,7 @@ namespace KoreanWar.PC.ViewModels
                             }
                             else
                             {
-                                lstJSON = (from articles in ObjD.Element("Encyclopedia").Elements("Article").Where(articles => articles.Element("Name").Value.ToLower().StartsWith(this.TextToSearch.ToLower())).OrderBy(articles => articles.Element("Name").Value)
+                                lstArticles = (from articles in document.Element("Encyclopedia").Elements("Article").Where(articles => articles.Element("Name").Value.ToLower().StartsWith(this.TextToSearch.ToLower())).OrderBy(articles => articles.Element("Name").Value)
                                            select new KWEntities.Encyclopedia
                                            {
 
@@ -1355,7 +1340,7 @@ namespace KoreanWar.PC.ViewModels
                             // value in the file fails to parse, the exception is swallowed and the
                             // previous items stay in place.
                             EncyclopediaItems.Clear();
-                            foreach (var item in lstJSON)
+                            foreach (var item in lstArticles)
                             {
                                 this.EncyclopediaItems.Add(item);
                             }
@@ -1375,7 +1360,7 @@ namespace KoreanWar.PC.ViewModels
                         // With no cached file the list is fetched from the server.
                         // webclient_DownloadStringCompleted writes the file and then calls back
                         // here.
-                        LoadEncyclopediaFormServer();
+                        LoadEncyclopediaFromServer();
                     }
                     iso.Dispose();
                 }
@@ -1390,8 +1375,6 @@ namespace KoreanWar.PC.ViewModels
         {
             if (e.Error == null)
             {
-                string strImgSrc1 = "src=\"" + ((WebClient)sender).BaseAddress + "\"";
-
                 using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     // The folder is that of the article whose page asked for the image (the request's
@@ -1409,8 +1392,6 @@ namespace KoreanWar.PC.ViewModels
 
                     if (iso.FileExists(FileName))
                         iso.DeleteFile(FileName);
-
-                    var strBase64 = string.Empty;
 
                     using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(FileName, FileMode.Create, iso))
                     using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(isoStream))
@@ -1438,15 +1419,15 @@ namespace KoreanWar.PC.ViewModels
 
         void webclient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double bytesIn = double.Parse(e.BytesReceived.ToString());
-            double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+            double bytesIn = e.BytesReceived;
+            double totalBytes = e.TotalBytesToReceive;
             double percentage = bytesIn / totalBytes * 100;
 
             // Rounded down to a whole percent: 1536 of 4096 bytes is 37.5, shown as 37 and "37%".
             var value = int.Parse(Math.Floor(percentage).ToString());
             this.ProgressValue = value;
 
-            strProgressValue = int.Parse(Math.Floor(percentage).ToString()) + "%";
+            strProgressValue = value + "%";
         }
 
         void webclient_DownloadStringCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
@@ -1547,7 +1528,7 @@ namespace KoreanWar.PC.ViewModels
 
         #endregion
 
-        #region Notify Proprty Changed
+        #region Notify Property Changed
         public event PropertyChangedEventHandler PropertyChanged;
         private void NotifyPropertyChanged(string propertyName)
         {

@@ -152,13 +152,13 @@ namespace KoreanWar.PC.ViewModels
 
                 try
                 {
-                    XDocument ObjD;
+                    XDocument document;
                     using (IsolatedStorageFileStream settingStream = isStore.OpenFile(FileName, FileMode.Open))
-                        ObjD = XDocument.Load(settingStream);
+                        document = XDocument.Load(settingStream);
 
-                    this.Margin = (Margins)Enum.Parse(typeof(Margins), ObjD.Root.Element("Margin").Value, true);
-                    this.FontSize = (FontSizes)Enum.Parse(typeof(FontSizes), ObjD.Root.Element("FontSizes").Value, true);
-                    this.ColorMode = (ColorMode)Enum.Parse(typeof(ColorMode), ObjD.Root.Element("ColorModes").Value, true);
+                    this.Margin = (Margins)Enum.Parse(typeof(Margins), document.Root.Element("Margin").Value, true);
+                    this.FontSize = (FontSizes)Enum.Parse(typeof(FontSizes), document.Root.Element("FontSizes").Value, true);
+                    this.ColorMode = (ColorMode)Enum.Parse(typeof(ColorMode), document.Root.Element("ColorModes").Value, true);
                 }
                 catch (Exception)
                 {
@@ -427,19 +427,19 @@ namespace KoreanWar.PC.ViewModels
 
                 try
                 {
-                    XDocument ObjD;
+                    XDocument document;
                     using (var isoStream = iso.OpenFile(FileName, FileMode.Open))
-                        ObjD = XDocument.Load(isoStream);
+                        document = XDocument.Load(isoStream);
 
-                    foreach (XElement d in ObjD.Root.Elements("BookMark"))
+                    foreach (XElement d in document.Root.Elements("BookMark"))
                     {
                         Bookmark item = new Bookmark()
                         {
                             ID = (string)d.Element("ID"),
                             Chapter = (string)d.Element("Chapter"),
                             ChapterTitle = (string)d.Element("ChapterName") ?? string.Empty,
-                            SelectedText = EncyclopediaViewModel.ConvertBackToBase64String((string)d.Element("SelectedText")),
-                            BookmarkValue = EncyclopediaViewModel.ConvertBackToBase64String((string)d.Element("BookmarkValue")),
+                            SelectedText = EncyclopediaViewModel.ConvertFromBase64String((string)d.Element("SelectedText")),
+                            BookmarkValue = EncyclopediaViewModel.ConvertFromBase64String((string)d.Element("BookmarkValue")),
                             imageSource = (string)d.Element("Image"),
                             NoteText = (string)d.Element("Note")
                         };
@@ -635,7 +635,7 @@ namespace KoreanWar.PC.ViewModels
 
         #endregion
 
-        #region Notify Proprty Changed
+        #region Notify Property Changed
         public event PropertyChangedEventHandler PropertyChanged;
         private void NotifyPropertyChanged(string propertyName)
         {

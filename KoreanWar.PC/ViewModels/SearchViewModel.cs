@@ -61,11 +61,11 @@ namespace KoreanWar.PC.ViewModels
                 if (iso.FileExists(FileName))
                 {
                     using (var isoStream = iso.OpenFile(FileName, FileMode.Open))
-                    using (XmlReader settingFileReader = XmlReader.Create(isoStream))
+                    using (XmlReader xmlReader = XmlReader.Create(isoStream))
                     {
-                        XDocument ObjD = XDocument.Load(settingFileReader);
+                        XDocument document = XDocument.Load(xmlReader);
 
-                        foreach (XElement article in ObjD.Element("Encyclopedia").Elements("Article").OrderBy(articles => articles.Element("Name").Value))
+                        foreach (XElement article in document.Element("Encyclopedia").Elements("Article").OrderBy(articles => articles.Element("Name").Value))
                         {
                             // Path holds the article HTML. Its hits are numbered from 0 the way the
                             // page script's FindTextByPosition numbers them.
