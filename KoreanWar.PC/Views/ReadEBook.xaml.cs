@@ -368,7 +368,7 @@ namespace KoreanWar.PC.Views
                     vm.ApplyBookRead(float.Parse(pSplit[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(pSplit[1], System.Globalization.CultureInfo.InvariantCulture));
                 }
                     /**Load a chapter based on href**/
-                else if (string.Compare("#", 0, (e.Value).ToString(), 0, 1) == 0)
+                else if (string.Compare("#", 0, e.Value, 0, 1) == 0)
                 {
                     if (vm != null)
                         vm.LoadChapter(e.Value);
@@ -390,18 +390,18 @@ namespace KoreanWar.PC.Views
 
                     if (SelectedCommand.Equals(2))
                     {
-                        string hour = string.Empty;
-                        string minutes = string.Empty;
+                        string bookmarkValue = string.Empty;
+                        string selectedText = string.Empty;
 
                         if (cmdSplit.Length > 0)
-                            hour = cmdSplit[0];
+                            bookmarkValue = cmdSplit[0];
 
                         if (cmdSplit.Length > 1)
-                            minutes = cmdSplit[1];
+                            selectedText = cmdSplit[1];
 
                         // Tag keeps the first two '#' segments of the message for
                         // btnNoteSave_Click. With a single segment the Tag becomes "text#".
-                        AddNoteTextbox.Tag = (hour + "#" + minutes);
+                        AddNoteTextbox.Tag = (bookmarkValue + "#" + selectedText);
                         deleteNote.Visibility = Visibility.Collapsed;
                         this.CenterPopup();
                         this.addNotePopup.IsOpen = true;
@@ -414,22 +414,20 @@ namespace KoreanWar.PC.Views
                         // match is edited. With no match, the popup is not opened and browser
                         // visibility is left alone.
                         var bookmarkValue = cmdSplit[0];
-                        var Bookmarks = new ObservableCollection<Bookmark>();
-                        Bookmarks = vm.Notes;
-                        var matched = Bookmarks.Where(field => field.BookmarkValue.Equals(bookmarkValue));
+                        var matched = vm.Notes.Where(field => field.BookmarkValue.Equals(bookmarkValue));
 
                         if (matched.Any())
                         {
-                            Bookmark hgBook = matched.First();
+                            Bookmark note = matched.First();
 
-                            AddNoteTextbox.Tag = (hgBook.BookmarkValue + "#" + hgBook.SelectedText);
-                            AddNoteTextbox.Text = hgBook.NoteText;
+                            AddNoteTextbox.Tag = (note.BookmarkValue + "#" + note.SelectedText);
+                            AddNoteTextbox.Text = note.NoteText;
 
-                            Binding b1 = new Binding("BookmarkValue") { Source = hgBook };
+                            Binding binding = new Binding("BookmarkValue") { Source = note };
                             deleteNote.Visibility = Visibility.Visible;
                             // The delete button's CommandParameter follows the matched note's
                             // BookmarkValue.
-                            BindingOperations.SetBinding(deleteNote, Button.CommandParameterProperty, b1);
+                            BindingOperations.SetBinding(deleteNote, Button.CommandParameterProperty, binding);
                             this.CenterPopup();
                             this.addNotePopup.IsOpen = true;
                             this.ChangeWebBrowserVisibility();
@@ -438,7 +436,7 @@ namespace KoreanWar.PC.Views
                     }
                     else
                     {
-                        if (((object)e.Value).ToString().Equals("PreviousChapter") || ((object)e.Value).ToString().Equals("NextChapter"))
+                        if (e.Value.Equals("PreviousChapter") || e.Value.Equals("NextChapter"))
                         {
                             //ignore saving bookmark of previous n next Chapter
                         }
@@ -446,7 +444,7 @@ namespace KoreanWar.PC.Views
                         {
                             if (vm != null)
                             {
-                                vm.SaveBookMarkData(((object)e.Value).ToString(), SelectedCommand, this);
+                                vm.SaveBookMarkData(e.Value, SelectedCommand, this);
                             }
                         }
                     }
@@ -476,18 +474,18 @@ namespace KoreanWar.PC.Views
 
         private void browseBook_Navigated()
         {
-            ReadEbookViewModel item = this.LayoutRoot.DataContext as ReadEbookViewModel;
+            ReadEbookViewModel vm = this.LayoutRoot.DataContext as ReadEbookViewModel;
 
-            if (item != null)
+            if (vm != null)
             {
-                if (!string.IsNullOrEmpty(item.ChapterName))
+                if (!string.IsNullOrEmpty(vm.ChapterName))
                 {
                     //Highlight
-                    if (item.Highlighters.Count > 0)
+                    if (vm.Highlighters.Count > 0)
                     {
                         // Stored chapter titles may carry a leading '#', which is trimmed before
                         // comparing with the current chapter title.
-                        string[] highlighter = item.Highlighters.Where(h => h.ChapterTitle.TrimStart('#').Equals(item.ChapterTitle)).Select(h => h.BookmarkValue).ToArray();
+                        string[] highlighter = vm.Highlighters.Where(h => h.ChapterTitle.TrimStart('#').Equals(vm.ChapterTitle)).Select(h => h.BookmarkValue).ToArray();
 
                         if (highlighter.Length > 0)
                         {
@@ -498,38 +496,38 @@ namespace KoreanWar.PC.Views
                     }
 
                     //Notes
-                    if (item.Notes.Count > 0)
+                    if (vm.Notes.Count > 0)
                     {
                         // Each note becomes "value;;;ID", and notes are joined with "###". Notes
                         // with IDs 7 and 9 give "v1;;;7###v2;;;9".
-                        string[] notes = item.Notes.Where(h => h.ChapterTitle.TrimStart('#').Equals(item.ChapterTitle)).Select(h => (h.BookmarkValue + ";;;" + h.ID)).ToArray();
+                        string[] notes = vm.Notes.Where(h => h.ChapterTitle.TrimStart('#').Equals(vm.ChapterTitle)).Select(h => (h.BookmarkValue + ";;;" + h.ID)).ToArray();
 
                         if (notes.Length > 0)
                             this.browseBook.InvokeScript("ApplyAllNotes", string.Join("###", notes));
                     }
 
                     //BookMark
-                    if (!string.IsNullOrEmpty(item.SelectedBookmarkVal))
+                    if (!string.IsNullOrEmpty(vm.SelectedBookmarkVal))
                     {
-                        string[] bookmark = item.SelectedBookmarkVal.Split('#');
-                        string CancelHighlight = string.Empty;
+                        string[] bookmark = vm.SelectedBookmarkVal.Split('#');
+                        string imagePath = string.Empty;
                         if (bookmark.Length > 1)
-                            CancelHighlight = bookmark[1];
+                            imagePath = bookmark[1];
 
                         // The stored value is "bookmarkValue#imagePath" from
                         // listBox_SelectionChanged. Only the part before '#' is passed to the
                         // script. The image path decides how the mark is moved to.
-                        item.SelectedBookmarkVal = bookmark[0];
+                        vm.SelectedBookmarkVal = bookmark[0];
 
-                        if (!string.IsNullOrEmpty(CancelHighlight))
+                        if (!string.IsNullOrEmpty(imagePath))
                         {
                             // Moved to as listBox_SelectionChanged does in the open chapter: notes by
                             // their note image, highlights and bookmarks by their saved selection.
-                            this.browseBook.InvokeScript(CancelHighlight.Equals(@"\Images\note_add.png") ? "MoveToHighlight" : "MoveToBookmarkNew", ((object)item.SelectedBookmarkVal).ToString());
+                            this.browseBook.InvokeScript(imagePath.Equals(@"\Images\note_add.png") ? "MoveToHighlight" : "MoveToBookmarkNew", vm.SelectedBookmarkVal);
                         }
                         // Cleared after one use, so the next chapter load does not jump to the
                         // same place again. A value without a '#' part is dropped without moving.
-                        item.SelectedBookmarkVal = string.Empty;
+                        vm.SelectedBookmarkVal = string.Empty;
                     }
                 }
             }
@@ -591,7 +589,6 @@ namespace KoreanWar.PC.Views
             // SelectionChanged again with nothing selected. Both casts are then null, so the
             // handler only sets null again.
             Bookmark item = (sender as ListBox).SelectedItem as Bookmark;
-            ListBox senderItem = sender as ListBox;
             EpubReader.SearchContent scItem = (sender as ListBox).SelectedItem as EpubReader.SearchContent;
 
             if (item != null)
@@ -671,12 +668,6 @@ namespace KoreanWar.PC.Views
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            ReadEbookViewModel vm = null;
-            if (LayoutRoot.DataContext is ReadEbookViewModel)
-            {
-                vm = this.LayoutRoot.DataContext as ReadEbookViewModel;
-            }
-
             // Cancels the note popup: the typed text is discarded and the browser is shown again.
             AddNoteTextbox.Text = string.Empty;
             this.addNotePopup.IsOpen = false;
@@ -689,18 +680,18 @@ namespace KoreanWar.PC.Views
             string noteText = AddNoteTextbox.Text;
 
             string val = string.Empty;
-            string hour = string.Empty;
+            string bookmarkValue = string.Empty;
 
             if (noteText != string.Empty)
             {
                 if (AddNoteTextbox.Tag != null)
                 {
                     // Tag holds "first#second" from the notification, so val becomes
-                    // "first#second#note text" and hour is "first". A '#' inside the note text
-                    // does not change hour. When Tag is null, val and hour stay empty, and
-                    // SaveBookMarkData receives an empty string.
-                    val = (AddNoteTextbox.Tag).ToString() + "#" + noteText;
-                    hour = val.Split('#')[0];
+                    // "first#second#note text" and bookmarkValue is "first". A '#' inside the note
+                    // text does not change bookmarkValue. When Tag is null, val and bookmarkValue
+                    // stay empty, and SaveBookMarkData receives an empty string.
+                    val = AddNoteTextbox.Tag.ToString() + "#" + noteText;
+                    bookmarkValue = val.Split('#')[0];
                 }
 
                 if (LayoutRoot.DataContext is ReadEbookViewModel)
@@ -712,7 +703,7 @@ namespace KoreanWar.PC.Views
                     // notes ask the script to mark the selection.
                     if (!SelectedCommand.Equals(3))
                     {
-                        browseBook.InvokeScript("GetSelectedTextAndNotes", hour);
+                        browseBook.InvokeScript("GetSelectedTextAndNotes", bookmarkValue);
                     }
 
                     // Reset to 2 after every save, so a later "text#..." message without a command
@@ -742,8 +733,8 @@ namespace KoreanWar.PC.Views
         {
             if (LayoutRoot.DataContext is ReadEbookViewModel)
             {
-                ReadEbookViewModel item = this.LayoutRoot.DataContext as ReadEbookViewModel;
-                item.LoadTOC();
+                ReadEbookViewModel vm = this.LayoutRoot.DataContext as ReadEbookViewModel;
+                vm.LoadTOC();
             }
         }
 
@@ -764,25 +755,18 @@ namespace KoreanWar.PC.Views
             try
             {
                 /* Code for adjusting space */
-                ReadEbookViewModel vm = null;
-
-                if (LayoutRoot.DataContext is ReadEbookViewModel)
-                {
-                    vm = this.LayoutRoot.DataContext as ReadEbookViewModel;
-                }
-
                 // 5 * 1024 * 1024 = 5,242,880 bytes. When less than this is free, the quota is
                 // raised by this amount. With a 1 MB quota and 0.5 MB free, the request is for 6
                 // MB. Silverlight only allows IncreaseQuotaTo from a user-initiated handler such
                 // as this click. The user may refuse, in which case it returns false and the store
                 // keeps its size.
-                long newQuota = 5 * 1024 * 1024; //5MB
+                long requiredIncrease = 5 * 1024 * 1024; //5MB
                 using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     // Determine whether the amount of space available is below the amount needed.
-                    if (appStorage.AvailableFreeSpace < newQuota)
+                    if (appStorage.AvailableFreeSpace < requiredIncrease)
                     {
-                        appStorage.IncreaseQuotaTo(appStorage.Quota + newQuota);
+                        appStorage.IncreaseQuotaTo(appStorage.Quota + requiredIncrease);
                     }
                 }
             }
@@ -803,15 +787,15 @@ namespace KoreanWar.PC.Views
             try
             {
                 /* Code for adjusting space */
-                long newQuota = 5 * 1024 * 1024; //5MB
+                long requiredIncrease = 5 * 1024 * 1024; //5MB
                 // Same 5 MB top-up as btnHighlight_Click, done inside the click before the script
                 // call.
                 using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     // Determine whether the amount of space available is below the amount needed.
-                    if (appStorage.AvailableFreeSpace < newQuota)
+                    if (appStorage.AvailableFreeSpace < requiredIncrease)
                     {
-                        appStorage.IncreaseQuotaTo(appStorage.Quota + newQuota);
+                        appStorage.IncreaseQuotaTo(appStorage.Quota + requiredIncrease);
                     }
                 }
             }
@@ -859,14 +843,14 @@ namespace KoreanWar.PC.Views
                 try
                 {
                     /* Code for adjusting space */
-                    long newQuota = 5 * 1024 * 1024; //5MB
+                    long requiredIncrease = 5 * 1024 * 1024; //5MB
                     // Same 5 MB top-up, run only when a new note is being started.
                     using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         // Determine whether the amount of space available is below the amount needed.
-                        if (appStorage.AvailableFreeSpace < newQuota)
+                        if (appStorage.AvailableFreeSpace < requiredIncrease)
                         {
-                            appStorage.IncreaseQuotaTo(appStorage.Quota + newQuota);
+                            appStorage.IncreaseQuotaTo(appStorage.Quota + requiredIncrease);
                         }
                     }
                 }
