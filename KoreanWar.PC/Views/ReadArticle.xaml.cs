@@ -160,9 +160,9 @@ namespace KoreanWar.PC.Views
     {
       // Padding shrinks as the button number grows: btnMargin1 is 20, then 15, 10 and 5, down to 0
       // for btnMargin5.
-      Thickness tick = new Thickness(20);
+      Thickness thickness = new Thickness(20);
       TextBlock text = (TextBlock)this.FindName("sampleText");
-      if (text != null) text.Padding = tick;
+      if (text != null) text.Padding = thickness;
       if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M20;
     }
 
@@ -173,9 +173,9 @@ namespace KoreanWar.PC.Views
     /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
     private void btnMargin2_Checked(object sender, RoutedEventArgs e)
     {
-      Thickness tick = new Thickness(15);
+      Thickness thickness = new Thickness(15);
       TextBlock text = (TextBlock)this.FindName("sampleText");
-      if (text != null) text.Padding = tick;
+      if (text != null) text.Padding = thickness;
       if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M15;
     }
 
@@ -186,9 +186,9 @@ namespace KoreanWar.PC.Views
     /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
     private void btnMargin3_Checked(object sender, RoutedEventArgs e)
     {
-      Thickness tick = new Thickness(10);
+      Thickness thickness = new Thickness(10);
       TextBlock text = (TextBlock)this.FindName("sampleText");
-      if (text != null) text.Padding = tick;
+      if (text != null) text.Padding = thickness;
       if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M10;
     }
 
@@ -199,9 +199,9 @@ namespace KoreanWar.PC.Views
     /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
     private void btnMargin4_Checked(object sender, RoutedEventArgs e)
     {
-      Thickness tick = new Thickness(5);
+      Thickness thickness = new Thickness(5);
       TextBlock text = (TextBlock)this.FindName("sampleText");
-      if (text != null) text.Padding = tick;
+      if (text != null) text.Padding = thickness;
       if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M5;
     }
 
@@ -212,9 +212,9 @@ namespace KoreanWar.PC.Views
     /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
     private void btnMargin5_Checked(object sender, RoutedEventArgs e)
     {
-      Thickness tick = new Thickness(0);
+      Thickness thickness = new Thickness(0);
       TextBlock text = (TextBlock)this.FindName("sampleText");
-      if (text != null) text.Padding = tick;
+      if (text != null) text.Padding = thickness;
       if (LayoutRoot.DataContext is EncyclopediaViewModel) ((EncyclopediaViewModel)LayoutRoot.DataContext).Margin = Margins.M0;
     }
 
@@ -376,21 +376,15 @@ namespace KoreanWar.PC.Views
           }
           else if (e.Value.ToLower().StartsWith("file://"))
           {
-            using (IsolatedStorageFile myI_S_File = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
             {
               string filepath = e.Value.Remove(0, 7);
-              if (myI_S_File.FileExists(filepath))
+              if (isf.FileExists(filepath))
               {
-                using (IsolatedStorageFileStream myIsoFileStrm = myI_S_File.OpenFile(filepath, FileMode.Open, FileAccess.Read))
+                using (IsolatedStorageFileStream isoStream = isf.OpenFile(filepath, FileMode.Open, FileAccess.Read))
                 {
-                  byte[] imagedata = new byte[myIsoFileStrm.Length];
-                  myIsoFileStrm.Read(imagedata, 0, (int)myIsoFileStrm.Length);
-
-                  var base64String = Convert.ToBase64String(imagedata);
-
                   var source = new BitmapImage();
-                  myIsoFileStrm.Position = 0;
-                  source.SetSource(myIsoFileStrm);
+                  source.SetSource(isoStream);
                   RequiredRoot.UseLayoutRounding = false;
 
                   // Title reads viewModel, so this path needs the DataContext to be an
@@ -432,7 +426,7 @@ namespace KoreanWar.PC.Views
           else if (e.Value.ToLower().StartsWith("http://"))
           {
             var source = new BitmapImage();
-            source.UriSource = new Uri(e.Value.ToString(), UriKind.Absolute);
+            source.UriSource = new Uri(e.Value, UriKind.Absolute);
 
             RequiredRoot.UseLayoutRounding = false;
 
@@ -508,11 +502,11 @@ namespace KoreanWar.PC.Views
         // throw.
         if (e.Value != null && e.Value.Contains("#") && !e.Value.Contains("Lindqvist"))
         {
-          string[] myArr = e.Value.Split(new char[] { '#' });
-          if (myArr.Length > 1)
+          string[] parts = e.Value.Split(new char[] { '#' });
+          if (parts.Length > 1)
           {
-            if (myArr[1].StartsWith("command="))
-              this.SelectedCommand = int.Parse(myArr[1].Replace("command=", string.Empty));
+            if (parts[1].StartsWith("command="))
+              this.SelectedCommand = int.Parse(parts[1].Replace("command=", string.Empty));
           }
 
           // Command codes on this page are 0 bookmark, 1 highlight, 2 new note and 3 existing
@@ -537,11 +531,11 @@ namespace KoreanWar.PC.Views
             // none matches, the popup stays closed.
             var source = listBox2.ItemsSource as System.Collections.ObjectModel.ObservableCollection<EpubReader.Bookmark>;
 
-            var files = source.Where(field => field.BookmarkValue.Equals(myArr[0]));
+            var matches = source.Where(field => field.BookmarkValue.Equals(parts[0]));
 
-            if (files.Any())
+            if (matches.Any())
             {
-              var bookMark = files.First();
+              var bookMark = matches.First();
 
               this.AddNoteTextbox.Tag = bookMark.BookmarkValue + "###" + bookMark.SelectedText;
               this.AddNoteTextbox.Text = bookMark.NoteText;
@@ -560,7 +554,7 @@ namespace KoreanWar.PC.Views
           }
           else
           {
-            if (viewModel != null) viewModel.SaveBookMarkData(e.Value.ToString(), SelectedCommand);
+            if (viewModel != null) viewModel.SaveBookMarkData(e.Value, SelectedCommand);
           }
         }
       }
@@ -621,21 +615,21 @@ namespace KoreanWar.PC.Views
               // SelectedBookmarkVal holds "value#image path", and the image decides the jump. The
               // highlight icon uses MoveToBookmark with "true"; any other image uses
               // MoveToBookmarkNew. Without a '#' there is no jump.
-              string[] val = context.SelectedBookmarkVal.Split(new char[] { '#' });
-              string selView = string.Empty;
-              if (val.Length > 1)
-                selView = val[1];
-              context.SelectedBookmarkVal = val[0];
+              string[] bookmark = context.SelectedBookmarkVal.Split(new char[] { '#' });
+              string imagePath = string.Empty;
+              if (bookmark.Length > 1)
+                imagePath = bookmark[1];
+              context.SelectedBookmarkVal = bookmark[0];
 
-              if (!string.IsNullOrEmpty(selView))
+              if (!string.IsNullOrEmpty(imagePath))
               {
-                if (selView.Equals("\\Images\\Highlight.png"))
+                if (imagePath.Equals("\\Images\\Highlight.png"))
                 {
-                  this.browseArticle.InvokeScript("MoveToBookmark", new string[] { context.SelectedBookmarkVal.ToString(), "true" });                  
+                  this.browseArticle.InvokeScript("MoveToBookmark", new string[] { context.SelectedBookmarkVal, "true" });                  
                 }
                 else
                 {
-                  this.browseArticle.InvokeScript("MoveToBookmarkNew", new string[] { context.SelectedBookmarkVal.ToString() });
+                  this.browseArticle.InvokeScript("MoveToBookmarkNew", new string[] { context.SelectedBookmarkVal });
                 }
               }
 
@@ -798,13 +792,13 @@ namespace KoreanWar.PC.Views
     /// <param name="args">The <see cref="SelectionChangedEventArgs" /> instance containing the event data.</param>
     private void OnTextSelectionMenuSelectionChanged(object sender, SelectionChangedEventArgs args)
     {
-      ListBox myListBox = sender as ListBox;
+      ListBox listBox = sender as ListBox;
 
-      if (myListBox.SelectedItem != null)
+      if (listBox.SelectedItem != null)
       {
         string sel = string.Empty;
-        if ((myListBox.SelectedItem as System.Windows.Controls.ListBoxItem).Tag != null)
-          sel = (myListBox.SelectedItem as System.Windows.Controls.ListBoxItem).Tag as string;
+        if ((listBox.SelectedItem as System.Windows.Controls.ListBoxItem).Tag != null)
+          sel = (listBox.SelectedItem as System.Windows.Controls.ListBoxItem).Tag as string;
 
         // Menu items are identified by their Tag string. An item without a Tag gives an empty
         // string and falls to default.
@@ -839,7 +833,7 @@ namespace KoreanWar.PC.Views
             break;
         }
         // Cleared so that the same entry can be picked again; this re-enters the handler with null.
-        myListBox.SelectedItem = null;
+        listBox.SelectedItem = null;
       }
     }
 
