@@ -11,7 +11,7 @@ namespace KoreanWar.PC
 
         public static string EPubFolder = "EPub";
         public static string EncyclopediaFolder = "Encyclopedia";
-        public static string EncylopediaSearchTextValue = string.Empty;
+        public static string EncyclopediaSearchTextValue = string.Empty;
         public static int EncyclopediaPageIndex = 0;
         public static int EncyclopediaPageSize = 20;
         /// <summary>

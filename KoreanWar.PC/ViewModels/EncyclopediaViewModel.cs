@@ -52,9 +52,9 @@ namespace KoreanWar.PC.ViewModels
 
             // Coming back from an article restores the saved filter. The TextToSearch setter loads
             // the list itself, so the explicit load is needed only on the other path.
-            if (App.EncylopediaSearchTextValue != string.Empty)
+            if (App.EncyclopediaSearchTextValue != string.Empty)
             { 
-                this.TextToSearch = App.EncylopediaSearchTextValue;
+                this.TextToSearch = App.EncyclopediaSearchTextValue;
             }
 
             else
@@ -168,7 +168,7 @@ namespace KoreanWar.PC.ViewModels
 
             // Stored so that a new view model for the list page starts with the same filter (see
             // the constructor).
-            App.EncylopediaSearchTextValue = this.TextToSearch;
+            App.EncyclopediaSearchTextValue = this.TextToSearch;
 
             App.Navigate(Url);
         }

@@ -27,8 +27,8 @@ namespace KoreanWar.PC.Views
             Application.Current.MainWindow.Title = "Korean War Collection - About Us";
 
             // Clears the shared encyclopedia search text, as the Website page does on load.
-            if (App.EncylopediaSearchTextValue != string.Empty)
-                App.EncylopediaSearchTextValue = string.Empty;
+            if (App.EncyclopediaSearchTextValue != string.Empty)
+                App.EncyclopediaSearchTextValue = string.Empty;
         }
 
 

@@ -17,8 +17,8 @@ namespace KoreanWar.PC.Views
             if (Application.Current.IsRunningOutOfBrowser)
             {
                 Application.Current.MainWindow.Title = "Korean War Collection - Books";
-                if (App.EncylopediaSearchTextValue != string.Empty)
-                    App.EncylopediaSearchTextValue = string.Empty; // Clear out encylopedia searched inputed text
+                if (App.EncyclopediaSearchTextValue != string.Empty)
+                    App.EncyclopediaSearchTextValue = string.Empty; // Clear out the encyclopedia search text
             }
         }
 

@@ -18,8 +18,8 @@ namespace KoreanWar.PC.Views
             if (Application.Current.IsRunningOutOfBrowser)
             {
                 Application.Current.MainWindow.Title = "Korean War Collection - Home";
-                if (App.EncylopediaSearchTextValue != string.Empty)
-                    App.EncylopediaSearchTextValue = string.Empty;
+                if (App.EncyclopediaSearchTextValue != string.Empty)
+                    App.EncyclopediaSearchTextValue = string.Empty;
             }
         }
 

@@ -25,7 +25,7 @@ namespace KoreanWar.PC.Views
                 // The encoded path must form an absolute URI, or the Uri constructor throws inside
                 // the page constructor.
                 browsePDFFile.Navigate(new Uri(HtmlEncode(path), UriKind.Absolute));
-                Loaded += new RoutedEventHandler(Wiki_Loaded);
+                Loaded += new RoutedEventHandler(PDFViewer_Loaded);
             }
         }
 
@@ -53,13 +53,13 @@ namespace KoreanWar.PC.Views
             return result.ToString();
         }
 
-        private void Wiki_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void PDFViewer_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             if (Application.Current.IsRunningOutOfBrowser)
             {
                 Application.Current.MainWindow.Title = "Korean War Collection - PDF Files";
-                if (App.EncylopediaSearchTextValue != string.Empty)
-                    App.EncylopediaSearchTextValue = string.Empty;
+                if (App.EncyclopediaSearchTextValue != string.Empty)
+                    App.EncyclopediaSearchTextValue = string.Empty;
             }
         }
 

@@ -31,8 +31,8 @@ namespace KoreanWar.PC.Views
 
                 // Clears the shared encyclopedia search text on arriving here, so a later visit to
                 // the Encyclopedia page does not start from an old search.
-                if (App.EncylopediaSearchTextValue != string.Empty)
-                    App.EncylopediaSearchTextValue = string.Empty;
+                if (App.EncyclopediaSearchTextValue != string.Empty)
+                    App.EncyclopediaSearchTextValue = string.Empty;
             }
 
         }
@@ -45,7 +45,7 @@ namespace KoreanWar.PC.Views
         /// Receives script notifications from hosted page content; non-empty values are filtered
         /// here but not yet acted on.
         /// </summary>
-        private void browseBook_ScriptNotify(object sender, System.Windows.Controls.NotifyEventArgs e)
+        private void WebsiteBrowser_ScriptNotify(object sender, System.Windows.Controls.NotifyEventArgs e)
         {
             if (!String.IsNullOrEmpty(e.Value))
             {

@@ -25,8 +25,8 @@ namespace KoreanWar.PC.Views
             if (Application.Current.IsRunningOutOfBrowser)
             {
                 Application.Current.MainWindow.Title = "Korean War Collection - Wiki";
-                if (App.EncylopediaSearchTextValue != String.Empty)
-                    App.EncylopediaSearchTextValue = String.Empty; // Clear out encylopedia searched inputed text
+                if (App.EncyclopediaSearchTextValue != String.Empty)
+                    App.EncyclopediaSearchTextValue = String.Empty; // Clear out the encyclopedia search text
 
             }
 
