@@ -18,7 +18,7 @@ namespace KoreanWar.PC.Converters
                 {
                     var date = (DateTime)value;
                     date = date.Date;
-                    return date.ToShortDateString().ToString();
+                    return date.ToShortDateString();
                 }
                 else
                     return string.Empty;

@@ -22,11 +22,11 @@ namespace KoreanWar.PC.Implements
                     new StreamReader(Application.GetResourceStream(new Uri(filename, UriKind.Relative)).Stream))
                     using (IsolatedStorageFileStream fs = isf.CreateFile(filename))
                     {
-                        string b = sr.ReadToEnd();
+                        string text = sr.ReadToEnd();
                         // The text is decoded by StreamReader and written back as UTF-8, so the
                         // stored file is UTF-8 whatever the resource used.
-                        byte[] barr = Encoding.UTF8.GetBytes(b);
-                        fs.Write(barr, 0, barr.Length);
+                        byte[] data = Encoding.UTF8.GetBytes(text);
+                        fs.Write(data, 0, data.Length);
                         sr.Close();
                         fs.Close();
                     }
@@ -43,13 +43,13 @@ namespace KoreanWar.PC.Implements
             if (!isf.FileExists(filename.Contains("KoreanWar.PC") ? filename.Substring(24) : filename) || replace)
                 using (BinaryReader br = new BinaryReader(Application.GetResourceStream(new Uri(filename, UriKind.Relative)).Stream))
                 {
-                    if (filename.ToString().Contains("KoreanWar.PC"))
-                        filename = filename.Substring(24).ToString();
+                    if (filename.Contains("KoreanWar.PC"))
+                        filename = filename.Substring(24);
                     using (IsolatedStorageFileStream fs = isf.CreateFile(filename))
                     {
                         bool doneReading = false;
                         long bytes = br.BaseStream.Length;
-                        int TenKilobyte = 512;
+                        int blockSize = 512;
                         while (!doneReading)
                         {
                            
@@ -57,12 +57,12 @@ namespace KoreanWar.PC.Implements
                             // written as 512, 512 and 276.
                             if (bytes < 512)
                             {
-                                 TenKilobyte = Convert.ToInt32(bytes); 
-                                fs.Write(br.ReadBytes(TenKilobyte), 0, TenKilobyte);
+                                 blockSize = Convert.ToInt32(bytes); 
+                                fs.Write(br.ReadBytes(blockSize), 0, blockSize);
                             }
                             else
                             {
-                                fs.Write(br.ReadBytes(TenKilobyte), 0, TenKilobyte);
+                                fs.Write(br.ReadBytes(blockSize), 0, blockSize);
                             }
                             
                             // An empty resource writes zero bytes once, then the count goes
